@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VoxelatorModel;
 
 [CreateAssetMenu(fileName = "New Calendar Period", menuName = "Voxelator/Calendar period", order = 101)]
 public class CalendarPeriod : CategoryScriptable

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VoxelatorModel;
 
 /// <summary>
 /// Adds no members; the type alone tells 2D periods apart.

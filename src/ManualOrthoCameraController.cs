@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Pans by moving a pivot, pinch- or scroll-zooms through a smoothed target size (LerpOrthoSize),

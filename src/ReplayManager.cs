@@ -708,6 +708,8 @@ public class ReplayManager : MonoBehaviour
             if (recorder)
             {
                 recorder.SetFileName(CurrentMapName);
+                VirtualCamera.OnSaved -= OnSavedGIFEvent;
+                VirtualCamera.OnSaved += OnSavedGIFEvent;
                 recorder.BeginShot();
             }
         }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// ExecuteInEditMode makes LateUpdate run in the editor too, so the target follows this object

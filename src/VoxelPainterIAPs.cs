@@ -45,6 +45,8 @@ public class VoxelPainterIAPs : MonoBehaviour
 
     public static VoxelPainterIAPs Instance;
 
+	public static string SubscriptionID => IAPsIDs.monthlySubscription;
+
 	// main events
 	public static event Action OnSubscriptionActiveEvt;
 	public static event Action OnSubscriptionsVerifiedEvt;

@@ -1,6 +1,5 @@
 using Galnovia.Helpers;
 using System;
-using UI_PaintingsUnleashed;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@
  * Simple helpers around LitJSon
  */
 using UnityEngine;
-using MiniJSON;
 using System;
 using LitJson;
 

@@ -1,0 +1,44 @@
+using UnityEngine;
+
+/// <summary>
+/// Plays the game's interface sounds at its own position.
+/// </summary>
+public class SoundManager : MonoBehaviour
+{
+    [SerializeField] private AudioClip _OkSound;
+    [SerializeField] private AudioClip _ReplayMusic;
+    [SerializeField] private float _Volume = 1f;
+
+    public static SoundManager Instance { get; private set; }
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+    public void PlayOKSound()
+    {
+        Play(_OkSound);
+    }
+
+    public void PlayReplayMusic()
+    {
+        Play(_ReplayMusic);
+    }
+
+    private void Play(AudioClip clip)
+    {
+        if (clip != null)
+        {
+            AudioSource.PlayClipAtPoint(clip, transform.position, _Volume);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Direction of a ScreenCarousel page transition.
+/// </summary>
+public enum TransitionDirection
+{
+    Left
+}
