@@ -159,6 +159,12 @@ public class UI : MonoBehaviour
 
     private void Start()
     {
+        _GameCanvas.SetActive(false);
+        _LoadingCanvas.SetActive(false);
+        _ShopScreen.gameObject.SetActive(false);
+        _DrawingsPanel.SetActive(false);
+        _MenuCanvas.SetActive(true);
+
         _CategoryConfig.Initialize();
         _CategoryView.Initialize();
         FillList(_NoCategoriesList);
@@ -166,11 +172,6 @@ public class UI : MonoBehaviour
         // Screenshots queued by the tiles are loaded one at a time for as long as the menu lives.
         StartCoroutine(SaveLoadManager.LoadScreenshotsOneByOne());
 
-        _GameCanvas.SetActive(false);
-        _LoadingCanvas.SetActive(false);
-        _ShopScreen.gameObject.SetActive(false);
-        _DrawingsPanel.SetActive(false);
-        _MenuCanvas.SetActive(true);
         SetCurrentScreen(ScreenType.MainMenu);
     }
 
