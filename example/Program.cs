@@ -123,10 +123,11 @@ public static class Program
         Wait(0.3f);
     }
 
-    // Presses the active, interactable button or toggle of that name (the last one found when several are).
+    // Presses the active, interactable button or toggle of that name, or whose label shows that text (the last
+    // one found when several are).
     public static void Click(string name)
     {
-        var button = UnityEngine.Object.FindObjectsOfType<Button>().LastOrDefault(b => b.name == name && b.isActiveAndEnabled && b.IsInteractable());
+        var button = UnityEngine.Object.FindObjectsOfType<Button>().LastOrDefault(b => (b.name == name || Label(b) == name) && b.isActiveAndEnabled && b.IsInteractable());
         var toggle = UnityEngine.Object.FindObjectsOfType<Toggle>().LastOrDefault(t => t.name == name && t.isActiveAndEnabled && t.IsInteractable());
         if (button) button.onClick.Invoke();
         else if (toggle) toggle.isOn = !toggle.isOn;
@@ -134,13 +135,15 @@ public static class Program
         Wait(0.3f);
     }
 
+    static string Label(Component c) => c.GetComponentsInChildren<Text>().FirstOrDefault(t => t.isActiveAndEnabled)?.text;
+
     public static void Look()
     {
         var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
         Console.WriteLine("scenes: " + string.Join(", ", scenes) + (UI.Instance ? "  screen: " + UI.Instance.CurrentOpenedScreen : ""));
         var texts = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text));
         Console.WriteLine("texts: " + string.Join(" | ", texts.Select(t => t.name + "=" + t.text.Replace("\n", " "))));
-        var buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.isActiveAndEnabled && b.IsInteractable()).Select(b => b.name)
+        var buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.isActiveAndEnabled && b.IsInteractable()).Select(b => Label(b) is string l && b.name.EndsWith("(Clone)") ? l : b.name)
             .Concat(UnityEngine.Object.FindObjectsOfType<Toggle>().Where(t => t.isActiveAndEnabled).Select(t => t.name + (t.isOn ? "[on]" : "[off]")));
         Console.WriteLine("buttons: " + string.Join(", ", buttons.Distinct()));
         var colors = UnityEngine.Object.FindObjectOfType<VoxelColorController>();
