@@ -244,7 +244,7 @@ public static class Scenes
         var controller = purchases.AddComponent<PurchaseController>();
         Set(controller, "_Products", new List<PurchaseProduct>());
         Set(controller, "_Subscriptions", new List<PurchaseProduct> { subscription });
-        Go("IAPs").AddComponent<VoxelPainterIAPs>();
+        purchases.AddComponent<VoxelPainterIAPs>();
         Go("Analytics").AddComponent<GameAnalytics>();
         Go("AppsFlyer").AddComponent<AppsFlyerStartup>();
         Go("Loader").AddComponent<SplashLoader>();
@@ -369,6 +369,7 @@ public static class Scenes
         Set(exit, "_CloseSmallerExit", Button("SmallCloseShopButton", exit.transform, () => ui.Evt_CloseShopScreen()).gameObject);
         Set(exit, "_ColoredGraphics", new Graphic[] { Add<Image>("ExitIcon", exit.transform) });
         Set(exit, "_TimedDelay", 3f);
+        Set(adjuster, "_ExitShopIcon", exit);
         var premiumOnly = Add<DeactivateWhenSubscribtionActive>("PremiumOnly", shop.transform);
         Set(premiumOnly, "ButtonsBuySubscription", new[] { buy.gameObject });
         Set(premiumOnly, "BottomTexts", new RectTransform[0]);
