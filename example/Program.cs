@@ -41,7 +41,14 @@ public static class Program
         Scenes.Register();
         Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Console.WriteLine("EXCEPTION " + message + "\n" + stack); };
         SceneManager.LoadScene("Splash");
-        Wait(3f);
+        // Firebase answers on other threads, so frames follow the clock until the menu is up.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!UI.Instance && clock.Elapsed.TotalSeconds < 10)
+        {
+            EngineHost.Step(Scenes.FrameTime);
+            System.Threading.Thread.Sleep(1);
+        }
+        Wait(1f);
     }
 
     public static void Wait(float seconds) => EngineHost.Run(seconds, Scenes.FrameTime);

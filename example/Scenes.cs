@@ -17,7 +17,7 @@ public static class Scenes
     public static CalendarPeriod Advent;
     static Categories s_categories;
     static CalendarScriptable s_calendars;
-    static GameObject s_tile, s_row, s_colorButton, s_eraser, s_particle, s_banner, s_calendarTile;
+    static GameObject s_tile, s_row, s_colorButton, s_eraser, s_particle, s_banner, s_calendarTile, s_firework1, s_firework2;
 
     // Registers every scene and makes the content; call after EngineHost.Reset, then load "Splash".
     public static void Register()
@@ -206,6 +206,8 @@ public static class Scenes
         s_colorButton = EngineHost.Prefab(() => ColorButtonObject("ColorButton"));
         s_eraser = EngineHost.Prefab(() => ColorButtonObject("Eraser"));
         s_particle = EngineHost.Prefab(() => Particle("Particle"));
+        s_firework1 = EngineHost.Prefab(() => Particle("Firework1"));
+        s_firework2 = EngineHost.Prefab(() => Particle("Firework2"));
         s_banner = EngineHost.Prefab(() =>
         {
             var go = Go("Banner");
@@ -356,7 +358,7 @@ public static class Scenes
         var screens = new[] { "brush_white_purple", "brush_white", "watermelon_white", "pictures_white", "brush_blue", "white_idylla", "color_idylla" };
         Set(adjuster, "SubScreensParents", screens.Select(s => Go(s, shop.transform)).ToArray());
         Set(adjuster, "ButtonTextMain", new[] { Go("BuyTextMain", shop.transform).GetComponent<RectTransform>() });
-        Set(adjuster, "ButtonTextPrice", new[] { Go("BuyTextPrice", shop.transform).GetComponent<RectTransform>() });
+        Set(adjuster, "ButtonTextPrice", new[] { Go("BuyTextPrice", shop.transform, false).GetComponent<RectTransform>() });
         Set(adjuster, "_RestorePurchaseGameObjects", new[] { Go("RestoreButton", shop.transform) });
         var buy = Button("BuyButton", shop.transform, () => ui.Evt_BuySubscription());
         Set(adjuster, "_AdditionalColorableItems", new[] { buy.GetComponent<Image>() });
@@ -504,10 +506,10 @@ public static class Scenes
 
         var background = Go("Background");
         background.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Background"));
-        background.AddComponent<BackgroundColor>();
+        Set(background.AddComponent<BackgroundColor>(), "_Color", new Color(0.55f, 0.75f, 0.95f));
 
         var fireworks = Go("Fireworks").AddComponent<Fireworks>();
-        Set(fireworks, "_Fireworks", new[] { Particle("Firework1"), Particle("Firework2") }.Select(f => { f.SetActive(false); return f; }).ToArray());
+        Set(fireworks, "_Fireworks", new[] { s_firework1, s_firework2 });
         Set(fireworks, "_FireworksSFX", new[] { AudioClip.Create("pop", 4410, 1, 44100, false) });
         Set(fireworks, "_Fanfare", AudioClip.Create("fanfare", 44100, 1, 44100, false));
         Set(fireworks, "_ButtonAnim", Go("ShareButtonAnimation").AddComponent<Animator>());
@@ -542,10 +544,11 @@ public static class Scenes
     }
 }
 
-// An animation clip's event: raised once when the clip's object is switched on (the clip has no length here).
+// An animation clip's event: raised once when the clip's object is switched on (the clip has no length here);
+// the clip's last key switches the object off again, so the next switch-on plays it anew.
 public class AnimationEvent : MonoBehaviour
 {
     public UnityEvent Event = new UnityEvent();
 
-    void OnEnable() => Event.Invoke();
+    void OnEnable() { Event.Invoke(); gameObject.SetActive(false); }
 }

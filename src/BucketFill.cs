@@ -103,6 +103,7 @@ public class BucketFill : MonoBehaviour
         if (isOn)
         {
             UI.Instance.DisableColorButtonAnimation();
+            VoxelColorController.SetDefaultColor();
             animator.SetBool("Selected", true);
             animator.SetTrigger("Animate");
         }

@@ -194,7 +194,6 @@ public class FirebaseRemoteConfig : MonoBehaviour {
 
     void FinishFetch()
     {
-        SplashLoader.ReportUnitInitialized(); //finish loading for remote config
         // Activating once the app is already running would change values in use, so the fetch is
         // only flagged and applied at the next launch.
         if (SplashLoader.IsAppLoadingFinished()) //the app was already loaded so use your fetched config values only on later run
@@ -218,6 +217,8 @@ public class FirebaseRemoteConfig : MonoBehaviour {
 
 
         }
+        // Reported only after the check above, so this unit's own report cannot make the app count as loaded first.
+        SplashLoader.ReportUnitInitialized(); //finish loading for remote config
 
         LogAllProperties();
 

@@ -121,8 +121,8 @@ public class ManualOrthoCameraController : MonoBehaviour
 
     private IEnumerator AnimatedZoomOut()
     {
-        // The loop exits as soon as either the size or the position reaches its target.
-        while (Mathf.Abs(_Camera.orthographicSize - StartingSize) > 0.1f &&
+        // The loop runs until both the size and the position reach their targets.
+        while (Mathf.Abs(_Camera.orthographicSize - StartingSize) > 0.1f ||
                Vector3.Distance(_Camera.transform.position, StartingPosition) > 0.01f)
         {
             _Camera.transform.position =
@@ -378,6 +378,7 @@ public class ManualOrthoCameraController : MonoBehaviour
     public void LoadCameraState()
     {
         _CameraPivot.transform.position = _cameraParams.pivotPosition;
+        _Camera.transform.position = _cameraParams.position;
         LerpOrthoSize = _cameraParams.zoom;
     }
 

@@ -110,7 +110,6 @@ public class PopupsController : MonoBehaviour
         {
             _activePopup.ClosePopup();
             _activePopup.gameObject.SetActive(false);
-            SetNextActivePopup();
         }
     }
 

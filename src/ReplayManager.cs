@@ -184,6 +184,7 @@ public class ReplayManager : MonoBehaviour
         // Goes through Instance, so if this object is destroyed while another ReplayManager
         // exists, that other object's autosave is the one cancelled.
         Instance.CancelInvoke("Autosave");
+        VirtualCamera.OnSaved -= OnSavedGIFEvent;
     }
 
     private static void CheckRevealedVoxels()
@@ -343,6 +344,7 @@ public class ReplayManager : MonoBehaviour
         UI.Instance.SwitchToColor(0);
         BackgroundColor.Instance.ResetBackgroundColor();
         UI.ColorButtonsSceneReset();
+        VoxelColorController.Instance.ResetColorCount();
         Fireworks.ResetCelebration();
 
         ResetObjectRotation();
@@ -739,7 +741,7 @@ public class ReplayManager : MonoBehaviour
             logo.SetActive(true);
             // The relative path sends this screenshot to the share folder rather than the map's
             // normal screenshot slot.
-            MakeScreenshot("../Share/" + CurrentMapName);
+            MakeScreenshot("../SHARE/" + CurrentMapName);
             if (SaveLoadManager.HasScreenshot(CurrentMapName))
             {
                 // The screenshot is shared only when one exists for this map. Without it,

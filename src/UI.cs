@@ -636,10 +636,10 @@ public class UI : MonoBehaviour
 
     #region Shop
 
-    public void OpenShopScreen(ShopInvoker invoker, string modelName = "")
+    public void OpenShopScreen(ShopInvoker invoker, string modelName = null)
     {
         ShopOpenedBy = invoker.ToString();
-        ShopModelClicked = modelName ?? string.Empty;
+        ShopModelClicked = modelName;
 
         ConfigureShop();
         if (!_ShopScreen.gameObject.activeSelf)

@@ -29,4 +29,66 @@ public class PaintingTests
         Assert.True(red.IsColorDone);
         Assert.Equal(3, ReplayManager.MoveCount);
     }
+
+    static Color32 Selected() => VoxelColorController.ObjectMaterial.GetColor("_SelectedColor");
+    static Animator AnimatorOf(string label) => Object.FindObjectsOfType<ColorButton>().First(b => b.GetComponentInChildren<Text>(true).text == label).GetComponent<Animator>();
+
+    // Picking the chosen colour again flickers its grey voxels (black between highlights) and ends on the
+    // highlight; picking another colour stops the flicker at once.
+    [Fact]
+    public void PickingTheChosenColourAgainFlickers()
+    {
+        BucketCompletionCameraTests.Game();
+        Fresh.Open(Scenes.Cat);
+        var redGrey = new Color32(60, 60, 60, 255);
+
+        Program.Click("0");
+        Assert.Equal(redGrey, Selected());
+        Program.Click("0");
+        Assert.Equal(new Color32(0, 0, 0, 255), Selected());
+        Program.Wait(1.5f);
+        Assert.Equal(redGrey, Selected());
+
+        Program.Click("0");
+        Program.Click("1");
+        for (int i = 0; i < 8; i++) { Assert.Equal(new Color32(100, 100, 100, 255), Selected()); Program.Wait(0.1f); }
+        Assert.False(AnimatorOf("0").GetBool("Selected"));
+        Assert.True(AnimatorOf("1").GetBool("Selected"));
+    }
+
+    // The eraser deselects the colour and the bucket: taps then paint nothing.
+    [Fact]
+    public void EraserDeselects()
+    {
+        BucketCompletionCameraTests.Game();
+        Fresh.Open(Scenes.Cat);
+        Program.Click("0");
+        Program.Click("BucketToggle");
+        Program.Click("Eraser(Clone)");
+
+        Assert.False(UI.Instance._BucketToggle.isOn);
+        Assert.Equal(Color.white, VoxelColorController.ChosenColor);
+        Assert.Equal(new Color32(255, 255, 255, 255), Selected());
+        Assert.False(AnimatorOf("0").GetBool("Selected"));
+        Program.Tap(Program.VoxelOnScreen(0, 2, 0));
+        Assert.True(Grey(At(0, 2)));
+        Assert.Equal(0, ReplayManager.MoveCount);
+    }
+
+    // A slow drag paints the voxels of the chosen colour it passes over and skips the others.
+    [Fact]
+    public void SlowDragPaintsOnlyMatchingVoxels()
+    {
+        BucketCompletionCameraTests.Game();
+        Fresh.Open(Scenes.Cat);
+        Program.Click("0");
+        Program.Tap(Program.VoxelOnScreen(1, 1, 0));
+
+        Program.Drag(Program.VoxelOnScreen(0, 2, 0), Program.VoxelOnScreen(2, 2, 0), 60);
+
+        Assert.Equal(Scenes.Colors['r'], At(0, 2));
+        Assert.Equal(Scenes.Colors['r'], At(1, 2));
+        Assert.True(Grey(At(2, 2)));
+        Assert.Equal(2, ReplayManager.MoveCount);
+    }
 }
