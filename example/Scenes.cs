@@ -47,18 +47,18 @@ public static class Scenes
     public static readonly Dictionary<char, Color32> Colors = new Dictionary<char, Color32>
     {
         { 'r', new Color32(220, 40, 40, 255) }, { 'b', new Color32(40, 80, 220, 255) },
-        { 'y', new Color32(240, 210, 30, 255) }, { 'w', new Color32(255, 255, 255, 255) },
+        { 'y', new Color32(240, 210, 30, 255) }, { 'w', new Color32(250, 246, 235, 255) },
         { 'g', new Color32(40, 180, 60, 255) },
     };
 
     public static readonly List<ModelArt> Models = new List<ModelArt>
     {
-        Art("Model_Cat", "rrb", "rbb", "yyb"),
-        Art("Model_Dog", "ww", "wb"),
-        Art("Model_Owl", "gy", "yg"),
-        Art("Model_Fox", "rw", "rr"),
-        Art("Model_Day1", "bw"), Art("Model_Day2", "yb"), Art("Model_Day3", "gr"),
-        Art("Model_Day4", "wr"), Art("Model_Day5", "rg"),
+        Art("Cat", "rrb", "rbb", "yyb"),
+        Art("Dog", "ww", "wb"),
+        Art("Owl", "gy", "yg"),
+        Art("Fox", "rw", "rr"),
+        Art("Day1", "bw"), Art("Day2", "yb"), Art("Day3", "gr"),
+        Art("Day4", "wr"), Art("Day5", "rg"),
     };
 
     static ModelArt Art(string scene, params string[] rows) =>
@@ -69,7 +69,7 @@ public static class Scenes
         var m = ScriptableObject.CreateInstance<VoxelImageScriptable>();
         m.name = name;
         EngineHost.SetField(m, "_ImageName", name);
-        EngineHost.SetField(m, "_MainScene", "Model_" + name);
+        EngineHost.SetField(m, "_MainScene", name);
         EngineHost.SetField(m, "_isBuyable", buyable);
         EngineHost.SetField(m, "_unlockableByAds", ads);
         EngineHost.SetField(m, "_isHidden", false);
@@ -519,7 +519,7 @@ public static class Scenes
 
     static void ModelScene(ModelArt art)
     {
-        var go = Go(art.Scene.Substring("Model_".Length));
+        var go = Go(art.Scene);
         var volume = go.AddComponent<Volume>();
         int height = art.Rows.Length, width = art.Rows[0].Length;
         volume.Setup(width, height, 1);

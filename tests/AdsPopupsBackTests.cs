@@ -180,7 +180,7 @@ public class AdsPopupsBackTests
         Program.Key(KeyCode.Escape);
         Assert.Equal(UI.ScreenType.SubMenuAll, Current);
         Assert.Equal(1, SceneManager.sceneCount);
-        Assert.Contains("Model_Cat", SaveLoadManager.GetAllStartedMaps());
+        Assert.Contains("Cat", SaveLoadManager.GetAllStartedMaps());
         Program.Key(KeyCode.Escape);
         Assert.Equal(UI.ScreenType.MainMenu, Current);
         Assert.False(Shown("CloseDrawingsButton"));

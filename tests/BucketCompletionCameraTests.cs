@@ -232,7 +232,7 @@ public class BucketCompletionCameraTests
         Assert.True(ReplayManager.Instance.ImageColored);
         Assert.Equal(0, fireworks);
         Assert.True(Active("ShareSection"));
-        Assert.Contains("Model_Cat", SaveLoadManager.GetAllFinishedMaps());
+        Assert.Contains("Cat", SaveLoadManager.GetAllFinishedMaps());
     }
 
     // Job 8: reset after confirming clears the saved history and the started entry and greys the model.
@@ -253,8 +253,8 @@ public class BucketCompletionCameraTests
 
         Assert.Equal(0, Coloured());
         Assert.Equal(0, ReplayManager.MoveCount);
-        Assert.False(SaveLoadManager.HistoryFileExist("Model_Cat"));
-        Assert.DoesNotContain("Model_Cat", SaveLoadManager.GetAllStartedMaps());
+        Assert.False(SaveLoadManager.HistoryFileExist("Cat"));
+        Assert.DoesNotContain("Cat", SaveLoadManager.GetAllStartedMaps());
         Assert.True(Active("PaintingControls"));
     }
 
@@ -278,7 +278,7 @@ public class BucketCompletionCameraTests
         Assert.False(ReplayManager.Instance.ImageColored);
         Assert.False(Active("ShareSection"));
         Assert.Equal(Quaternion.identity, VoxelColorController.Instance.ObjectVolume.transform.rotation);
-        Assert.False(PlayerPrefs.HasKey("HasBeenCelebrated.Model_Cat"));
+        Assert.False(PlayerPrefs.HasKey("HasBeenCelebrated.Cat"));
         var red = Object.FindObjectsOfType<ColorButton>().First(b => b.GetComponentInChildren<Text>(true).text == "0");
         Assert.False(red.IsColorDone);
 
@@ -315,7 +315,7 @@ public class BucketCompletionCameraTests
         Assert.Equal(panned, Pivot);
         Assert.Equal(zoom, controller.LerpOrthoSize);
         Assert.Equal(zoom, Camera.main.orthographicSize, 1);
-        Assert.True(SaveLoadManager.HasScreenshot("Model_Cat"));
+        Assert.True(SaveLoadManager.HasScreenshot("Cat"));
 
         Program.Click("Eraser(Clone)");
         Program.Wait(30f);

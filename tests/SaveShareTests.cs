@@ -10,7 +10,7 @@ using Xunit;
 // Jobs 6 (save and resume) and 9 (share), and the rules they rest on. The Cat's rows, top first: "rrb", "rbb", "yyb".
 public class SaveShareTests
 {
-    const string Map = "Model_Cat";
+    const string Map = "Cat";
     static readonly (int, int)[] Red = { (0, 2), (1, 2), (0, 1) }, Blue = { (2, 2), (1, 1), (2, 1), (2, 0) }, Yellow = { (0, 0), (1, 0) };
 
     static string Data => Application.persistentDataPath;

@@ -94,7 +94,7 @@ public class UnlockingTests
         Program.Click("OkButton");
         Fresh.Open(daily);
         Assert.True(Painting(daily));
-        Assert.True(UnlockableController.IsThisModelUnlocked("Model_Day5"));
+        Assert.True(UnlockableController.IsThisModelUnlocked("Day5"));
     }
 
     // Job 12: today's model is on the carousel banner; its ad unlocks it, and it stays unlocked at the next launch.
@@ -158,7 +158,7 @@ public class UnlockingTests
         Program.Click("TODAY");
         Assert.Equal(("Unlock this picture with premium or watch a video.", "WATCH VIDEO"), (TextOf("Content"), TextOf("OtherText")));
         Program.Click("OtherChoiceButton");
-        Assert.True(UnlockableController.IsThisModelUnlocked("Model_Day3"));
+        Assert.True(UnlockableController.IsThisModelUnlocked("Day3"));
 
         Program.Click("TODAY");
         Program.Wait(2f);
@@ -187,7 +187,7 @@ public class UnlockingTests
         Assert.Equal(Color.red, Object.FindObjectsOfType<ImageShaderColor>().First(i => i.name == "OtherShader").color);
         Program.Click("OtherChoiceButton");
         Assert.Equal(0, StandInLog.Entries.Count(e => e.Contains("rewarded")));
-        Assert.False(UnlockableController.IsThisModelUnlocked("Model_Day5"));
+        Assert.False(UnlockableController.IsThisModelUnlocked("Day5"));
 
         Program.Click(DateTime.Today.AddDays(-2).Day.ToString());
         Assert.Equal("WATCH VIDEO", TextOf("OtherText"));
