@@ -43,8 +43,8 @@ public class CategoryScriptableTests
 
     // Up to five free entries go to the top (all of them when fewer); nothing is lost or doubled.
     [Theory]
-    [InlineData(3, 9)]
-    [InlineData(8, 8)]
+    [InlineData(3, 40)]
+    [InlineData(6, 40)]
     public void Shuffle_PutsUpToFiveFreeEntriesFirst(int free, int paid)
     {
         Fresh.World();

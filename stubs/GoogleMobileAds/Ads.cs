@@ -1,5 +1,5 @@
 // Stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api): ads that always fill, unless a test
-// sets AdsStandIn.FailLoads. Events are raised at once, on the caller's thread.
+// sets AdsStandIn.FailLoads. Loads are answered on the next frame; shows at once.
 using System;
 using System.Collections.Generic;
 using GoogleMobileAds.Api.Mediation;
@@ -26,16 +26,21 @@ namespace GoogleMobileAds.Api
 			return !FailLoads;
 		}
 
+		/// <summary>Answers a load on the next frame, as the SDK answers later than the call.</summary>
 		internal static void RaiseLoad(object ad, bool filled, EventHandler<EventArgs> loaded, EventHandler<AdFailedToLoadEventArgs> failed)
 		{
-			if (filled)
+			Loom.Initialize();
+			Loom.QueueOnMainThread(() =>
 			{
-				if (loaded != null) loaded(ad, EventArgs.Empty);
-			}
-			else if (failed != null)
-			{
-				failed(ad, new AdFailedToLoadEventArgs { Message = "No fill (stand-in)" });
-			}
+				if (filled)
+				{
+					if (loaded != null) loaded(ad, EventArgs.Empty);
+				}
+				else if (failed != null)
+				{
+					failed(ad, new AdFailedToLoadEventArgs { Message = "No fill (stand-in)" });
+				}
+			});
 		}
 	}
 

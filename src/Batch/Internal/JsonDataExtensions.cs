@@ -42,7 +42,7 @@ namespace Batch.Internal
             {
                 // The cast succeeds only for values stored as int. A long or a double such as 1.5
                 // yields defaultValue.
-                return (int)jsonData[key];
+                return jsonData[key].IsInt ? (int)jsonData[key] : defaultValue;
             }
             catch
             {
