@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Firebase.RemoteConfig;
 using Galnovia.Ads;
@@ -34,7 +33,7 @@ public class AdsPopupsBackTests
     [Fact]
     public void Job15_InterstitialOnAStrokeAfterTheStartTime_ThenAfterEachInterval()
     {
-        Game();
+        Fresh.Game();
         StartPainting();
         Program.Wait(29f);
         Assert.False(UI._AdTimerFinished);
@@ -59,10 +58,8 @@ public class AdsPopupsBackTests
     [Fact]
     public void InterstitialTimer_FromRemoteConfig_OnlyWhilePainting_FailedLoadTriedNextStroke()
     {
-        string file = Path.GetTempFileName();
-        File.WriteAllText(file, "{\"interstitial_start_time\": 5, \"interstitial_interval\": 10}");
-        RemoteConfigStandIn.FilePath = file;
-        try { Game(); } finally { RemoteConfigStandIn.FilePath = null; }
+        try { Launcher.Launch("{\"interstitial_start_time\": 5, \"interstitial_interval\": 10}"); }
+        finally { RemoteConfigStandIn.FilePath = null; }
 
         StartPainting();
         Program.Wait(3f);
@@ -92,7 +89,7 @@ public class AdsPopupsBackTests
     [Fact]
     public void Subscriber_NoTimerAndNoInterstitial()
     {
-        Game();
+        Fresh.Game();
         StandInStore.ApproveNextPurchase();
         Program.Click("ShopButton");
         Program.Click("BuyButton");
@@ -112,7 +109,7 @@ public class AdsPopupsBackTests
     [Fact]
     public void RewardedAds_ReportTheirType_FailureCallsBackOnly_NextOnesPlay()
     {
-        Game();
+        Fresh.Game();
         var seen = new List<string>();
         AdController.OnRewardedOpenedEvent += t => seen.Add("opened " + t);
         AdController.OnRewardedCompleted += t => seen.Add("completed " + t);
@@ -138,7 +135,7 @@ public class AdsPopupsBackTests
     [Fact]
     public void Job17_BackClosesPopupsNewestFirst_ThenAsksToExit()
     {
-        Game();
+        Fresh.Game();
         Program.Click("CalendarButton");
         Program.Click("TODAY");
         Assert.Equal(UI.ScreenType.Popup, Current);
@@ -164,7 +161,7 @@ public class AdsPopupsBackTests
     [Fact]
     public void BackKey_EachScreensBranch()
     {
-        Game();
+        Fresh.Game();
         Program.Key(KeyCode.Escape);
         Program.Click("CancelButton");
         Assert.Equal(UI.ScreenType.MainMenu, Current);

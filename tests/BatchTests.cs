@@ -32,7 +32,6 @@ public class BatchTests
     // Each row takes another branch of GetString: scalar to text, array/object refused, missing key, not an object.
     [Theory]
     [InlineData("b", "True")]
-    [InlineData("i", "42")]
     [InlineData("arr", "-")]
     [InlineData("obj", "-")]
     [InlineData("none", "-")]

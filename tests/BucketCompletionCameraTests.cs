@@ -18,13 +18,6 @@ public class BucketCompletionCameraTests
     static ManualOrthoCameraController Controller => Object.FindObjectOfType<ManualOrthoCameraController>();
     static Vector3 Pivot => Camera.main.transform.parent.position;
 
-    // Fresh.Game(), then real time for the start-up work that Firebase continues on other threads.
-    internal static void Game()
-    {
-        Fresh.Game();
-        for (int i = 0; i < 400 && !UI.Instance; i++) { System.Threading.Thread.Sleep(5); Program.Wait(0.02f); }
-    }
-
     static void PaintCat()
     {
         foreach (var (colour, voxels) in new[] { ("0", "0212 01"), ("1", "22112120"), ("2", "0010") })
@@ -45,7 +38,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void BucketFillsTheTouchedRegionForOneFill()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
 
         Program.Click("BucketToggle");
@@ -62,7 +55,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void BucketFillsTheTouchedColourWhateverColourWasChosen()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
 
         Program.Click("0");
@@ -78,7 +71,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void BucketIgnoresColouredVoxelsAndCanFinishTheModel()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         Program.Click("BucketToggle");
         Bucket(0, 2);
@@ -98,7 +91,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void LastFillShowsThePopupAndARewardedAdRefills()
     {
-        Game();
+        Fresh.Game();
         BucketFill.CurrentFills = 1;
         Fresh.Open(Scenes.Cat);
         Program.Click("BucketToggle");
@@ -128,7 +121,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void OutOfColoursPopupReportsAFailedAdAndOpensTheShop()
     {
-        Game();
+        Fresh.Game();
         BucketFill.CurrentFills = 0;
         Fresh.Open(Scenes.Cat);
         AdsStandIn.FailLoads = true;
@@ -150,7 +143,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void SubscribersFillFreely()
     {
-        Game();
+        Fresh.Game();
         StandInStore.ApproveNextPurchase();
         Program.Click("ShopButton");
         Program.Click("BuyButton");
@@ -175,7 +168,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void FinishingCelebratesAndLetsTheModelRotate()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         PaintCat();
 
@@ -200,7 +193,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void FinishedModelTiltStopsAtItsLimits()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         PaintCat();
         Program.Wait(6f);
@@ -219,7 +212,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void FinishedModelIsCelebratedOnce()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         PaintCat();
         Program.Wait(6f);
@@ -239,7 +232,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void ResetClearsTheHistoryAndStartsAgain()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         Program.Click("0");
         Voxel(0, 2);
@@ -263,7 +256,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void ResetOfAFinishedModelRestartsCountsAndCelebration()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         PaintCat();
         Program.Wait(6f);
@@ -293,7 +286,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void CameraPansZoomsRestoresAndResets()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         var controller = Controller;
         Assert.Equal(controller.MaxOrthoSize, controller.LerpOrthoSize);
@@ -333,7 +326,7 @@ public class BucketCompletionCameraTests
     [Fact]
     public void CameraLimits()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         var controller = Controller;
 

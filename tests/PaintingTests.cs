@@ -38,7 +38,7 @@ public class PaintingTests
     [Fact]
     public void PickingTheChosenColourAgainFlickers()
     {
-        BucketCompletionCameraTests.Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         var redGrey = new Color32(60, 60, 60, 255);
 
@@ -60,7 +60,7 @@ public class PaintingTests
     [Fact]
     public void EraserDeselects()
     {
-        BucketCompletionCameraTests.Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         Program.Click("0");
         Program.Click("BucketToggle");
@@ -79,7 +79,7 @@ public class PaintingTests
     [Fact]
     public void SlowDragPaintsOnlyMatchingVoxels()
     {
-        BucketCompletionCameraTests.Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         Program.Click("0");
         Program.Tap(Program.VoxelOnScreen(1, 1, 0));

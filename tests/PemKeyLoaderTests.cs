@@ -24,13 +24,11 @@ public class PemKeyLoaderTests
         AssertSameKey(rsa, key);
     }
 
-    // 1024-bit keys use one-byte DER lengths (30 81 / 03 81 / 02 81), 2048-bit keys two-byte ones.
-    [Theory]
-    [InlineData(1024)]
-    [InlineData(2048)]
-    public void DerBytes_BothLengthFormsAreRead(int bits)
+    // 1024-bit keys use one-byte DER lengths (30 81 / 03 81 / 02 81); the base64 test's 2048-bit key the two-byte ones.
+    [Fact]
+    public void DerBytes_OneByteLengthFormIsRead()
     {
-        using var rsa = RSA.Create(bits);
+        using var rsa = RSA.Create(1024);
 
         AssertSameKey(rsa, PEMKeyLoader.CryptoServiceProviderFromPublicKeyInfo(rsa.ExportSubjectPublicKeyInfo()));
     }

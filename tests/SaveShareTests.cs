@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -39,14 +38,12 @@ public class SaveShareTests
     static void Resume() { EngineHost.SendPause(false); EngineHost.SendFocus(true); Program.Wait(0.5f); }
     static void Back() { Program.Key(KeyCode.Escape); Program.Wait(1f); }
 
-    // The splash's Firebase check ends on a pool thread, so real time is let pass until the menu is up.
     static void Launch(string data = null)
     {
         // A launch has no recorder listeners yet; the stand-in's static event outlives the last test's world.
         typeof(tw.com.championtek.VirtualCamera).GetField("OnSaved", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         if (data == null) Fresh.Game();
         else { Fresh.World(); Program.Start(data); }
-        for (int i = 0; i < 300 && !UI.Instance; i++) { Thread.Sleep(10); Program.Wait(0.1f); }
     }
 
     // The next launch of the app with the same data folder.

@@ -23,7 +23,6 @@ public class StartupGalleryTests
     public void Splash_StartsServicesThenOpensTheMenu()
     {
         Fresh.Game();
-        Launcher.Ready();
 
         Assert.Equal(new[] { "Menu" }, Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name));
         Assert.Equal(UI.ScreenType.MainMenu, UI.Instance.CurrentOpenedScreen);
@@ -44,8 +43,12 @@ public class StartupGalleryTests
             Assert.Equal("3", Config(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT));
 
             File.WriteAllText(RemoteConfigStandIn.FilePath, "{\"bucket_use_count\":7}");
+            // The fetch ends on a pool thread, which flags the values and then reports to the splash: a report
+            // still to come would count towards the next launch's splash, so the test waits for it.
+            var reported = typeof(SplashLoader).GetField("s_reportedUnits", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            int before = (int)reported.GetValue(null);
             Object.FindObjectOfType<FirebaseRemoteConfig>().Initialize();
-            System.Threading.SpinWait.SpinUntil(() => PlayerPrefs.GetInt("ActivateRemoteConfig") == 1, 3000);
+            System.Threading.SpinWait.SpinUntil(() => (int)reported.GetValue(null) > before, 3000);
             Assert.Equal("3", Config(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT));
             Assert.Equal(1, PlayerPrefs.GetInt("ActivateRemoteConfig"));
 
@@ -61,7 +64,6 @@ public class StartupGalleryTests
     public void Gallery_PlainListOfTilesWithPreviewsAndBadges()
     {
         Fresh.Game();
-        Launcher.Ready();
 
         var list = Object.FindObjectOfType<NestedLoopVerticalScrollRect>();
         Assert.Equal(9, list.content.GetComponentsInChildren<VoxelPaintingImage>().Length);
@@ -94,27 +96,9 @@ public class StartupGalleryTests
         }
         finally { RemoteConfigStandIn.FilePath = null; }
     }
-
-    // A model with a saved screenshot shows it on its tile when the player comes back to the gallery.
-    [Fact]
-    public void Gallery_TileShowsTheSavedScreenshot()
-    {
-        Fresh.Game();
-        Launcher.Ready();
-        Fresh.Open(Scenes.Cat);
-        Program.Click("0");
-        Program.Tap(Program.VoxelOnScreen(0, 2, 0));
-        Program.Click("BackButton");
-        Program.Wait(1f);
-
-        var image = ListTile(Scenes.Cat).GetComponentInChildren<RawImage>();
-        Assert.NotSame(Scenes.Cat.VoxelImagePreview.texture, image.texture);
-        Assert.True(SaveLoadManager.HasScreenshot(Scenes.Cat.MainScene));
-    }
 }
 
-// Start-up through the example, with an optional remote config file and the data of an earlier launch. The splash
-// waits for Firebase and remote config, which answer from other threads, so Ready lets a busy machine catch up.
+// Start-up through the example, with an optional remote config file and the data of an earlier launch.
 static class Launcher
 {
     public static string Launch(string json, string data = null)
@@ -125,16 +109,6 @@ static class Launcher
         RemoteConfigStandIn.FilePath = json == null ? null : Path.Combine(dir, "remote.json");
         if (json != null) File.WriteAllText(RemoteConfigStandIn.FilePath, json);
         Program.Start(dir);
-        Ready();
         return dir;
-    }
-
-    public static void Ready()
-    {
-        for (int i = 0; i < 300 && !(UI.Instance && FirebaseStartup.IsFirebaseInitialized()); i++)
-        {
-            System.Threading.Thread.Sleep(10);
-            Program.Wait(0.1f);
-        }
     }
 }

@@ -17,17 +17,11 @@ public class SubscriptionAnalyticsTests
     static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
     static VoxelPainterIAPs.SubscriptionState State => VoxelPainterIAPs.GetSubscriptionState();
 
-    static void Game()
-    {
-        Fresh.Game();
-        Launcher.Ready();
-    }
-
     // Job 11: the shop opens in its default look; buying goes to the store, which declines; the terms show the price.
     [Fact]
     public void Shop_BuyingIsDeclinedByTheStore()
     {
-        Game();
+        Fresh.Game();
         Assert.Contains("$4.99 per month", Text("InfoText"));
 
         Program.Click("ShopButton");
@@ -68,7 +62,7 @@ public class SubscriptionAnalyticsTests
     [Fact]
     public void Shop_ApprovedPurchaseSubscribes()
     {
-        Game();
+        Fresh.Game();
         StandInStore.ApproveNextPurchase();
         Program.Click("ShopButton");
         Program.Click("BuyButton");
@@ -103,7 +97,6 @@ public class SubscriptionAnalyticsTests
         Assert.Equal(stored, State);
 
         Program.Start(dir);
-        Launcher.Ready();
         Assert.Equal(VoxelPainterIAPs.SubscriptionState.none, State);
         Assert.True(VoxelPainterIAPs.IsSubscriptionVerified);
     }
@@ -112,7 +105,7 @@ public class SubscriptionAnalyticsTests
     [Fact]
     public void Restore_IsRefusedOnAndroid()
     {
-        Game();
+        Fresh.Game();
         var failures = new List<string>();
         VoxelPainterIAPs.Instance.RestoreSubscription((t, m) => failures.Add("ok"), (t, m) => failures.Add(m));
 
@@ -124,7 +117,7 @@ public class SubscriptionAnalyticsTests
     [Fact]
     public void Analytics_ModelViewAndStartedCountReachEachService()
     {
-        Game();
+        Fresh.Game();
         Assert.True(Logged("Firebase: LogEvent AppStart") && Logged("Answers: LogCustom AppOpened"));
         for (int i = 0; i < 2; i++)
         {
@@ -172,7 +165,6 @@ public class SubscriptionAnalyticsTests
         PlayerPrefs.SetString("GameAnalytics.RetentionLastDate", yesterday);
         PlayerPrefs.SetInt("GameAnalytics.RetentionDay", day);
         Program.Start(dir);
-        Launcher.Ready();
         PlayerPrefs.SetString("GameAnalytics.RetentionLastDate", yesterday);
         EngineHost.SendPause(true);
         EngineHost.SendPause(false);
@@ -190,7 +182,7 @@ public class SubscriptionAnalyticsTests
     [Fact]
     public void Analytics_PurchaseFailuresByName()
     {
-        Game();
+        Fresh.Game();
         var product = PurchaseController.Instance.GetSubscriptionList()[0];
         VoxelPainterIAPs.Instance.BuySubscription(null, null);
         PurchaseController.Instance.PurchaseProduct(product, "test");

@@ -17,17 +17,13 @@ public class UnlockingTests
         Object.FindObjectsOfType<Button>().Any(b => b.name == button && b.isActiveAndEnabled);
     internal static UI.ScreenType Current => UI.Instance.CurrentOpenedScreen;
 
-    // Fresh.Game(), then (the remote config reports from a pool thread, which a busy machine may delay past the
-    // start's three game seconds) frames with a pause for that thread until the menu is up.
-    internal static void Game(string dir = null)
-    {
-        if (dir == null) Fresh.Game(); else { Fresh.World(); Program.Start(dir); }
-        for (int i = 0; i < 500 && !Object.FindObjectOfType<UI>(); i++) { System.Threading.Thread.Sleep(2); EngineHost.Step(Scenes.FrameTime); }
-        Program.Wait(0.5f);
-    }
-
     // The next launch of the app on the same data folder.
-    internal static void Relaunch() => Game(Application.persistentDataPath);
+    static void Relaunch()
+    {
+        string dir = Application.persistentDataPath;
+        Fresh.World();
+        Program.Start(dir);
+    }
 
     static VoxelImageScriptable Daily => PremiumModelUnlocker.GetReleasedTodayNotUnlockedModel() == "Dog" ? Scenes.Dog : Scenes.Owl;
     static VoxelImageScriptable NotDaily => Daily == Scenes.Dog ? Scenes.Owl : Scenes.Dog;
@@ -45,7 +41,7 @@ public class UnlockingTests
     [Fact]
     public void Job3_FreeOpens_PaidGoesToTheShop_TodaysModelOpensAfterAnAd()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Cat);
         Assert.True(Painting(Scenes.Cat));
         Program.Key(KeyCode.Escape);
@@ -71,7 +67,7 @@ public class UnlockingTests
     [Fact]
     public void Eligibility_SubscriptionOrAdUnlockOpens_FailedDailyAdKeepsItLocked()
     {
-        Game();
+        Fresh.Game();
         VoxelImageScriptable daily = Daily, other = NotDaily;
         AdsStandIn.FailLoads = true;
         Fresh.Open(daily);
@@ -101,7 +97,7 @@ public class UnlockingTests
     [Fact]
     public void Job12_BannerOffersTodaysModel_ItsAdUnlocksItForGood()
     {
-        Game();
+        Fresh.Game();
         VoxelImageScriptable daily = Daily;
         Assert.Equal(("TODAY'S PREMIUM MODEL", "WATCH"), (TextOf("Text"), TextOf("Label")));
 
@@ -125,7 +121,7 @@ public class UnlockingTests
     [Fact]
     public void DailyDraw_OnePaidModelADay_NeverTheSameTwice_NoneLeftNoBanner()
     {
-        Game();
+        Fresh.Game();
         VoxelImageScriptable first = Daily, second = NotDaily;
         AdsStandIn.FailLoads = true;
         Program.Click("BannerButton");
@@ -148,7 +144,7 @@ public class UnlockingTests
     [Fact]
     public void Job13_CalendarShowsItsDays_AVideoUnlocksTodaysPictureWhichThenOpens()
     {
-        Game();
+        Fresh.Game();
         Program.Click("CalendarButton");
         DateTime begin = DateTime.Today.AddDays(-2);
         var days = Enumerable.Range(0, 5).Select(i => i == 2 ? "TODAY" : begin.AddDays(i).Day.ToString());
@@ -171,7 +167,7 @@ public class UnlockingTests
     [Fact]
     public void CalendarTiles_StatesAndChoices_TodaysUnlockEndsTheUnlockableCalendar()
     {
-        Game();
+        Fresh.Game();
         CalendarScriptable calendars = CalendarContainer.Instance.Calendar;
         Assert.Equal(new[] { Scenes.Advent }, calendars.ActiveCalendars);
         Assert.Same(Scenes.Advent, calendars.GetFirstUnlockableCalendar());
@@ -206,7 +202,7 @@ public class UnlockingTests
     [Fact]
     public void Job14_LockedAdModelShowsThePopupAfterASecond_TheAdUnlocksItForGood()
     {
-        Game();
+        Fresh.Game();
         Program.Click("Fox");
         Program.Wait(0.5f);
         Assert.False(Shown("WatchAdButton"));
@@ -229,7 +225,7 @@ public class UnlockingTests
     [Fact]
     public void AdModelPopup_FailedAdShowsItAgain_ShopAndCloseButtons()
     {
-        Game();
+        Fresh.Game();
         Fresh.Open(Scenes.Fox);
         AdsStandIn.FailLoads = true;
         Program.Click("WatchAdButton");
