@@ -17,7 +17,7 @@ public static class Scenes
     public static CalendarPeriod Advent;
     static Categories s_categories;
     static CalendarScriptable s_calendars;
-    static GameObject s_tile, s_row, s_colorButton, s_eraser, s_particle, s_banner, s_calendarTile, s_firework1, s_firework2;
+    static GameObject s_tile, s_row, s_colorButton, s_eraser, s_particle, s_banner, s_rowTile, s_firework1, s_firework2;
 
     // Registers every scene and makes the content; call after EngineHost.Reset, then load "Splash".
     public static void Register()
@@ -190,16 +190,14 @@ public static class Scenes
     static void Prefabs()
     {
         s_tile = EngineHost.Prefab(() => Tile("Tile"));
-        s_calendarTile = EngineHost.Prefab(() => { var go = Tile("CalendarTile"); Set(go.GetComponent<VoxelPaintingImage>(), "_IsCategory", true); return go; });
+        // A row's cell (calendar rows too) reads its model from its row.
+        s_rowTile = EngineHost.Prefab(() => { var go = Tile("RowTile"); Set(go.GetComponent<VoxelPaintingImage>(), "_IsCategory", true); return go; });
         s_row = EngineHost.Prefab(() =>
         {
             var go = Go("CategoryRow");
             var scroll = go.AddComponent<LoopHorizontalScrollRect>();
             scroll.content = Go("Content", go.transform).GetComponent<RectTransform>();
-            var tile = Tile("Tile");
-            tile.transform.SetParent(null, false);
-            Set(tile.GetComponent<VoxelPaintingImage>(), "_IsCategory", true);
-            scroll.prefabSource.prefab = EngineHost.Prefab(() => tile);
+            scroll.prefabSource.prefab = s_rowTile;
             Set(go.AddComponent<Category>(), "_Title", Add<Text>("Title", go.transform));
             return go;
         });
@@ -280,7 +278,7 @@ public static class Scenes
         var view = Go("CategoryView", categoryScroll.transform).AddComponent<CategoryView>();
         Set(view, "_Categories", s_categories);
         Set(view, "_CategoryPrefab", s_row);
-        Set(view, "_calendarPrefab", s_calendarTile);
+        Set(view, "_calendarPrefab", s_rowTile);
         Set(view, "_ContentRectTransform", Go("CategoryContent", menu.transform).GetComponent<RectTransform>());
         Set(view, "_VerticalLayoutGroup", categoriesLayout);
         var list = Add<NestedLoopVerticalScrollRect>("AllModelsList", menu.transform);
