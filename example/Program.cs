@@ -1,6 +1,7 @@
-// The start: does the host's part of Unity. It builds the scenes (Scenes.cs), loads "Splash" and runs the
-// player loop at a fixed time step, reading one command a line from stdin. Data folder: first argument, else
-// the VOXEL_DATA environment variable, else ./data. Remote config file: VOXEL_REMOTE_CONFIG.
+// The start: does the host's part of Unity. It builds the scenes (Scenes.cs), loads "Splash", runs the player
+// loop on the clock until the menu is up and then at a fixed time step, reading one command a line from stdin.
+// Data folder: first argument, else the VOXEL_DATA environment variable, else ./data. Remote config file:
+// VOXEL_REMOTE_CONFIG.
 using System;
 using System.IO;
 using System.Linq;
@@ -41,12 +42,16 @@ public static class Program
         Scenes.Register();
         Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Console.WriteLine("EXCEPTION " + message + "\n" + stack); };
         SceneManager.LoadScene("Splash");
-        // Firebase answers on other threads, so frames follow the clock until the menu is up.
+        // Firebase answers on other threads, so frames follow the clock until the menu is up: each step advances
+        // by the real time since the last one, so the splash's wait is a real one.
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!UI.Instance && clock.Elapsed.TotalSeconds < 10)
+        double last = 0;
+        while (!UI.Instance && clock.Elapsed.TotalSeconds < 20)
         {
-            EngineHost.Step(Scenes.FrameTime);
             System.Threading.Thread.Sleep(1);
+            double now = clock.Elapsed.TotalSeconds;
+            EngineHost.Step((float)(now - last));
+            last = now;
         }
         Wait(1f);
     }

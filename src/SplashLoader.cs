@@ -1,4 +1,3 @@
-using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -18,13 +17,13 @@ public class SplashLoader : MonoBehaviour
     [SerializeField] private float _MaxWaitSeconds = 10f;
 
     private static int s_reportedUnits;
-    private static volatile bool s_appLoaded;
+    private static bool s_appLoaded;
 
     private float _waited;
 
     public static void ReportUnitInitialized()
     {
-        Interlocked.Increment(ref s_reportedUnits);
+        s_reportedUnits++;
     }
 
     public static bool IsAppLoadingFinished()
@@ -35,7 +34,7 @@ public class SplashLoader : MonoBehaviour
     private void Awake()
     {
         // A new launch starts counting again.
-        Interlocked.Exchange(ref s_reportedUnits, 0);
+        s_reportedUnits = 0;
         s_appLoaded = false;
     }
 
@@ -47,7 +46,7 @@ public class SplashLoader : MonoBehaviour
         }
 
         _waited += Time.unscaledDeltaTime;
-        if (Volatile.Read(ref s_reportedUnits) >= _UnitsToWaitFor || _waited >= _MaxWaitSeconds)
+        if (s_reportedUnits >= _UnitsToWaitFor || _waited >= _MaxWaitSeconds)
         {
             s_appLoaded = true;
             SceneManager.LoadScene(_MenuScene);

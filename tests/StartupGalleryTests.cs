@@ -43,12 +43,12 @@ public class StartupGalleryTests
             Assert.Equal("3", Config(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT));
 
             File.WriteAllText(RemoteConfigStandIn.FilePath, "{\"bucket_use_count\":7}");
-            // The fetch ends on a pool thread, which flags the values and then reports to the splash: a report
-            // still to come would count towards the next launch's splash, so the test waits for it.
-            var reported = typeof(SplashLoader).GetField("s_reportedUnits", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            int before = (int)reported.GetValue(null);
+            // The fetch ends on a pool thread, which flags the values, reports to the splash and then logs the
+            // properties: a report still to come would count towards the next launch's splash, so the test waits.
+            bool logged = false;
+            Application.logMessageReceived += (message, stack, type) => logged |= message.Contains(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT + ": ");
             Object.FindObjectOfType<FirebaseRemoteConfig>().Initialize();
-            System.Threading.SpinWait.SpinUntil(() => (int)reported.GetValue(null) > before, 3000);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => logged, 3000));
             Assert.Equal("3", Config(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT));
             Assert.Equal(1, PlayerPrefs.GetInt("ActivateRemoteConfig"));
 

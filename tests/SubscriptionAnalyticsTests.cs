@@ -148,6 +148,7 @@ public class SubscriptionAnalyticsTests
         var remote = firebase.AddComponent<FirebaseRemoteConfig>();
         EngineHost.SetField(firebase.AddComponent<FirebaseStartup>(), "_FirebaseRemoteConfig", remote);
         for (int i = 0; i < 300 && !FirebaseStartup.IsFirebaseInitialized(); i++) { System.Threading.Thread.Sleep(10); Program.Wait(0.1f); }
+        Assert.True(FirebaseStartup.IsFirebaseInitialized());
 
         Assert.Equal(1, Count("Firebase: LogEvent AppStart"));
         Assert.Equal(1, Count("Firebase: SetUserProperty appsflyerID="));
