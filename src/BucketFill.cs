@@ -18,7 +18,7 @@ public class BucketFill : MonoBehaviour
 
     /// <summary>
     /// Stored in ObscuredPrefs. When the key is missing, MaxFills is read at that moment, so a new
-    /// install starts with 5.
+    /// install starts with MaxFills (bucket_use_count of the remote config).
     /// </summary>
     public static int CurrentFills
     {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// One day of the calendar shown by CalendarController: the period's image for that day, coloured
 /// by the period's theme as missed, today or future. An unlocked image opens; a locked one offers
-/// premium, and up to today also a rewarded ad, through the PremiumOrSthPopup.
+/// premium, and today's also a rewarded ad, through the PremiumOrSthPopup.
 /// </summary>
 public class CalendarImageEntry : MonoBehaviour
 {
@@ -93,15 +93,15 @@ public class CalendarImageEntry : MonoBehaviour
             return;
         }
 
-        // Ads unlock only the days that have come; later days need premium.
-        bool adAllowed = _state != DayState.Future;
+        // Ads unlock only today's image; missed and later days need premium.
+        bool adAllowed = _state == DayState.Today;
         PopupsController.Instance.ShowPremiumOrSthPopup(new PremiumOrSthPopup.PremiumOrSthSettings(
             PremiumOrSthPopup.ButtonState.Positive,
             adAllowed ? PremiumOrSthPopup.ButtonState.Neutral : PremiumOrSthPopup.ButtonState.Negative,
             _period.calendarName,
-            adAllowed ? "Unlock this picture with premium or watch a video." : "This picture opens on its day, or now with premium.",
+            adAllowed ? "Unlock this picture with premium or watch a video." : "Unlock this picture with premium.",
             "GO PREMIUM",
-            adAllowed ? "WATCH VIDEO" : "WAIT",
+            adAllowed ? "WATCH VIDEO" : "CLOSE",
             () =>
             {
                 PopupsController.Instance.HidePremiumOrSthPopup();

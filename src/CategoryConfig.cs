@@ -67,7 +67,6 @@ public class CategoryConfig : MonoBehaviour
             _CarouselScroll.SetActive(false);
 
             _Categories.enabled = false;
-            _CategoryView.gameObject.SetActive(false);
             _NoCategories.gameObject.SetActive(true);
             // Clamped movement stops the list from overscrolling when categories are hidden.
             _CategoryScrollRect.movementType = ScrollRect.MovementType.Clamped;

@@ -166,7 +166,10 @@ public class UI : MonoBehaviour
         _MenuCanvas.SetActive(true);
 
         _CategoryConfig.Initialize();
+        // The plain-list layout shows no category rows.
+        _CategoryView.gameObject.SetActive(_CategoryConfig.ShowCategories);
         _CategoryView.Initialize();
+        BucketFill.MaxFills = (int)ConfigFloat(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT, BucketFill.MaxFills);
         FillList(_NoCategoriesList);
 
         // Screenshots queued by the tiles are loaded one at a time for as long as the menu lives.
@@ -681,6 +684,10 @@ public class UI : MonoBehaviour
                 if (!_inGame)
                 {
                     RefreshGallery();
+                }
+                else
+                {
+                    ShowGameUI(false);
                 }
                 panels.Evt_ShowCustomPanel(PopupType.Success, title, message, null);
             },

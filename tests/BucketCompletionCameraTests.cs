@@ -34,11 +34,13 @@ public class BucketCompletionCameraTests
         Program.Wait(0.5f);
     }
 
-    // Job 5: the bucket fills the touched blue region (4 voxels) for one of the free player's 5 fills.
+    // Job 5: the bucket fills the touched blue region (4 voxels) for one of the free player's fills, as many as
+    // the remote config's bucket_use_count.
     [Fact]
     public void BucketFillsTheTouchedRegionForOneFill()
     {
-        Fresh.Game();
+        try { Launcher.Launch("{\"bucket_use_count\":3}"); }
+        finally { Firebase.RemoteConfig.RemoteConfigStandIn.FilePath = null; }
         Fresh.Open(Scenes.Cat);
 
         Program.Click("BucketToggle");
@@ -47,8 +49,8 @@ public class BucketCompletionCameraTests
         Assert.Equal(Scenes.Colors['b'], At(2, 0));
         Assert.Equal(Scenes.Colors['b'], At(1, 1));
         Assert.Equal(4, Coloured());
-        Assert.Equal(4, BucketFill.CurrentFills);
-        Assert.Equal("4", UI.Instance.BucketCounter.text);
+        Assert.Equal(2, BucketFill.CurrentFills);
+        Assert.Equal("2", UI.Instance.BucketCounter.text);
     }
 
     // A colour chosen before the bucket does not change what the bucket fills.

@@ -63,6 +63,20 @@ public class UnlockingTests
         Assert.True(Painting(daily));
     }
 
+    // Buying the subscription in the shop that a locked model opened shows that model's painting controls.
+    [Fact]
+    public void LockedModel_SubscribingInItsShopShowsThePaintingControls()
+    {
+        Fresh.Game();
+        VoxelImageScriptable other = NotDaily;
+        Fresh.Open(other);
+        StandInStore.ApproveNextPurchase();
+        Program.Click("BuyButton");
+
+        Assert.True(Painting(other));
+        Assert.True(Shown("0"));
+    }
+
     // Eligibility order: a subscriber opens every paid model; an ad unlock opens it too; a failed ad leaves it locked.
     [Fact]
     public void Eligibility_SubscriptionOrAdUnlockOpens_FailedDailyAdKeepsItLocked()
@@ -162,8 +176,8 @@ public class UnlockingTests
         Assert.False(PopupsController.Instance.IsCalendarActive());
     }
 
-    // Tiles: colour by missed/today/future, a lock until unlocked; future days offer only premium (no video);
-    // premium opens the shop for the calendar; the first unlockable calendar is gone once today's is unlocked.
+    // Tiles: colour by missed/today/future, a lock until unlocked; missed and future days offer only premium (no
+    // video); premium opens the shop for the calendar; the first unlockable calendar is gone once today's is unlocked.
     [Fact]
     public void CalendarTiles_StatesAndChoices_TodaysUnlockEndsTheUnlockableCalendar()
     {
@@ -178,18 +192,17 @@ public class UnlockingTests
             tiles.Select(t => t.GetComponent<Image>().color));
         Assert.All(tiles, t => Assert.True(Locked(t)));
 
-        Program.Click(DateTime.Today.AddDays(2).Day.ToString());
-        Assert.Equal("WAIT", TextOf("OtherText"));
+        Program.Click(DateTime.Today.AddDays(-2).Day.ToString());
+        Assert.Equal("CLOSE", TextOf("OtherText"));
         Assert.Equal(Color.red, Object.FindObjectsOfType<ImageShaderColor>().First(i => i.name == "OtherShader").color);
         Program.Click("OtherChoiceButton");
         Assert.Equal(0, StandInLog.Entries.Count(e => e.Contains("rewarded")));
-        Assert.False(UnlockableController.IsThisModelUnlocked("Day5"));
+        Assert.False(UnlockableController.IsThisModelUnlocked("Day1"));
 
-        Program.Click(DateTime.Today.AddDays(-2).Day.ToString());
-        Assert.Equal("WATCH VIDEO", TextOf("OtherText"));
+        Program.Click(DateTime.Today.AddDays(2).Day.ToString());
         Program.Click("PremiumChoiceButton");
         Assert.Equal(UI.ScreenType.ShopScreen, Current);
-        Assert.Equal(("Calendar", "Day1"), (UI.ShopOpenedBy, UI.ShopModelClicked));
+        Assert.Equal(("Calendar", "Day5"), (UI.ShopOpenedBy, UI.ShopModelClicked));
         Program.Key(KeyCode.Escape);
 
         Program.Click("TODAY");
