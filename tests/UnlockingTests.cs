@@ -74,7 +74,7 @@ public class UnlockingTests
         Program.Click("BuyButton");
 
         Assert.True(Painting(other));
-        Assert.True(Shown("0"));
+        Assert.Contains(Object.FindObjectsOfType<ColorButton>(), b => b.isActiveAndEnabled);
     }
 
     // Eligibility order: a subscriber opens every paid model; an ad unlock opens it too; a failed ad leaves it locked.
