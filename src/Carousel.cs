@@ -23,7 +23,7 @@ public class Carousel : MonoBehaviour
     /// </summary>
     public event Action<string> OnPremiumModelUnlockedEvent;
 
-    private readonly List<Banner> _banners = new List<Banner>();
+    private List<Banner> _banners = new List<Banner>();
     private int _nextBannerID;
 
     /// <summary>

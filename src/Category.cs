@@ -53,7 +53,7 @@ public class Category : MonoBehaviour
 
     private class CellLink : MonoBehaviour
     {
-        [SerializeField] internal Category _Row;
+        public Category _Row;
 
         private void Awake()
         {

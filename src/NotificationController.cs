@@ -9,13 +9,18 @@ public class NotificationController : MonoBehaviour
     [SerializeField] private GameObject _StartedMapsBadge;
     [SerializeField] private Text _StartedMapsCounter;
 
-    public static NotificationController Instance { get; private set; }
+    private static NotificationController _instance;
+
+    public static NotificationController Instance
+    {
+        get { return _instance; }
+    }
 
     private int _startedMapsCount;
 
     private void Awake()
     {
-        Instance = this;
+        _instance = this;
     }
 
     private void Start()
@@ -25,9 +30,9 @@ public class NotificationController : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (Instance == this)
+        if (_instance == this)
         {
-            Instance = null;
+            _instance = null;
         }
     }
 

@@ -9,7 +9,7 @@ public class ObjectPool : MonoBehaviour
 {
     [SerializeField] private GameObject _Prefab;
 
-    private readonly Stack<GameObject> _free = new Stack<GameObject>();
+    private Stack<GameObject> _free = new Stack<GameObject>();
 
     public GameObject GetObject()
     {

@@ -9,18 +9,23 @@ public class SoundManager : MonoBehaviour
     [SerializeField] private AudioClip _ReplayMusic;
     [SerializeField] private float _Volume = 1f;
 
-    public static SoundManager Instance { get; private set; }
+    private static SoundManager _instance;
+
+    public static SoundManager Instance
+    {
+        get { return _instance; }
+    }
 
     private void Awake()
     {
-        Instance = this;
+        _instance = this;
     }
 
     private void OnDestroy()
     {
-        if (Instance == this)
+        if (_instance == this)
         {
-            Instance = null;
+            _instance = null;
         }
     }
 

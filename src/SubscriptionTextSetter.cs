@@ -13,7 +13,12 @@ public class SubscriptionTextSetter : MonoBehaviour
         "24 hours before the end of the current period. Payment is charged to your Google Play account. " +
         "You can manage or cancel the subscription in your Google Play account settings.";
 
-    public static string SubscriptionText { get; private set; } = string.Format(TERMS_FORMAT, "the price shown in the store");
+    private static string _subscriptionText = string.Format(TERMS_FORMAT, "the price shown in the store");
+
+    public static string SubscriptionText
+    {
+        get { return _subscriptionText; }
+    }
 
     private void Awake()
     {
@@ -34,7 +39,7 @@ public class SubscriptionTextSetter : MonoBehaviour
         }
         if (subscription != null)
         {
-            SubscriptionText = string.Format(TERMS_FORMAT, subscription.Price.FormattedStringValue);
+            _subscriptionText = string.Format(TERMS_FORMAT, subscription.Price.FormattedStringValue);
         }
     }
 }

@@ -78,7 +78,12 @@ public class UI : MonoBehaviour
     /// </summary>
     public static string SceneToLoad;
 
-    public static string CategoryToLoad { get; private set; }
+    private static string _categoryToLoad;
+
+    public static string CategoryToLoad
+    {
+        get { return _categoryToLoad; }
+    }
 
     public static string ShopOpenedBy = string.Empty;
     public static string ShopModelClicked = string.Empty;
@@ -94,7 +99,7 @@ public class UI : MonoBehaviour
 
     public static void SetLoadedCategory(string category)
     {
-        CategoryToLoad = category;
+        _categoryToLoad = category;
     }
 
     #endregion
@@ -102,10 +107,10 @@ public class UI : MonoBehaviour
     #region Instance state
 
     private ScreenType _currentScreen = ScreenType.MainMenu;
-    private readonly Stack<ScreenType> _previousScreens = new Stack<ScreenType>();
+    private Stack<ScreenType> _previousScreens = new Stack<ScreenType>();
 
     private List<VoxelImageScriptable> _allImages;
-    private readonly List<ColorButton> _colorButtons = new List<ColorButton>();
+    private List<ColorButton> _colorButtons = new List<ColorButton>();
     private Animator _lastColorAnimator;
 
     private string _gameScene;
@@ -696,13 +701,27 @@ public class UI : MonoBehaviour
         ShopContentAdjuster.SubScreenType screen;
         switch (ConfigString(RemoteConfigVariables.PROPERTY_SUBSCRIPTION_SCREEN))
         {
-            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_BRUSH_WHITE: screen = ShopContentAdjuster.SubScreenType.BrushWhite; break;
-            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_WATERMELON_WHITE: screen = ShopContentAdjuster.SubScreenType.WatermelonWhite; break;
-            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_PICTURES_WHITE: screen = ShopContentAdjuster.SubScreenType.PicturesWhite; break;
-            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_BRUSH_BLUE: screen = ShopContentAdjuster.SubScreenType.BrushBlue; break;
-            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_WHITE_IDYLLA: screen = ShopContentAdjuster.SubScreenType.WhiteIdylla; break;
-            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_COLOR_IDYLLA: screen = ShopContentAdjuster.SubScreenType.ColorIdylla; break;
-            default: screen = ShopContentAdjuster.SubScreenType.PaintBrush; break;
+            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_BRUSH_WHITE:
+                screen = ShopContentAdjuster.SubScreenType.BrushWhite;
+                break;
+            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_WATERMELON_WHITE:
+                screen = ShopContentAdjuster.SubScreenType.WatermelonWhite;
+                break;
+            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_PICTURES_WHITE:
+                screen = ShopContentAdjuster.SubScreenType.PicturesWhite;
+                break;
+            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_BRUSH_BLUE:
+                screen = ShopContentAdjuster.SubScreenType.BrushBlue;
+                break;
+            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_WHITE_IDYLLA:
+                screen = ShopContentAdjuster.SubScreenType.WhiteIdylla;
+                break;
+            case RemoteConfigVariables.VARIABLE_SUB_SCREEN_VARIANT_COLOR_IDYLLA:
+                screen = ShopContentAdjuster.SubScreenType.ColorIdylla;
+                break;
+            default:
+                screen = ShopContentAdjuster.SubScreenType.PaintBrush;
+                break;
         }
         bool lightScreen = screen == ShopContentAdjuster.SubScreenType.BrushWhite
             || screen == ShopContentAdjuster.SubScreenType.WatermelonWhite
