@@ -613,9 +613,7 @@ public class UI : MonoBehaviour
 
     public void Evt_ResetButton()
     {
-        CustomPanelsController panels = MonoSingleton<CustomPanelsController>.instance;
-        panels.Evt_ShowCustomPanel(PopupType.Default, "Reset", "Do you want to start this model again?",
-            ReplayManager.ResetMap, panels.HidePopupPanel);
+        ReplayManager.ResetMap();
     }
 
     /// <summary>

@@ -228,7 +228,7 @@ public class BucketCompletionCameraTests
         Assert.Contains("Cat", SaveLoadManager.GetAllFinishedMaps());
     }
 
-    // Job 8: reset after confirming clears the saved history and the started entry and greys the model.
+    // Job 8: reset clears the saved history and the started entry and greys the model.
     [Fact]
     public void ResetClearsTheHistoryAndStartsAgain()
     {
@@ -242,7 +242,6 @@ public class BucketCompletionCameraTests
         Assert.Equal(1, Coloured());
 
         Program.Click("ResetButton");
-        Program.Click("OkButton");
 
         Assert.Equal(0, Coloured());
         Assert.Equal(0, ReplayManager.MoveCount);
@@ -251,8 +250,7 @@ public class BucketCompletionCameraTests
         Assert.True(Active("PaintingControls"));
     }
 
-    // Cancel keeps the progress; a reset of a finished model restarts the palette counts, the rotation and
-    // the celebration.
+    // A reset of a finished model restarts the palette counts, the rotation and the celebration.
     [Fact]
     public void ResetOfAFinishedModelRestartsCountsAndCelebration()
     {
@@ -263,11 +261,6 @@ public class BucketCompletionCameraTests
         Program.Drag(new Vector2(400, 1000), new Vector2(700, 1000), 30);
 
         Program.Click("ResetFinishedButton");
-        Program.Click("CancelButton");
-        Assert.Equal(9, Coloured());
-
-        Program.Click("ResetFinishedButton");
-        Program.Click("OkButton");
         Assert.False(ReplayManager.Instance.ImageColored);
         Assert.False(Active("ShareSection"));
         Assert.Equal(Quaternion.identity, VoxelColorController.Instance.ObjectVolume.transform.rotation);
