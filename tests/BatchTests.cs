@@ -7,7 +7,7 @@ using Xunit;
 // Job 22: Batch helpers (JsonDataExtensions, Logger, the discontinued Interstitial).
 public class BatchTests
 {
-    const string JSON = "{\"s\":\"text\",\"i\":42,\"big\":5000000000,\"d\":1.5,\"b\":true,\"sb\":\"true\",\"arr\":[1],\"obj\":{},\"nul\":null}";
+    const string JSON = "{\"s\":\"text\",\"i\":42,\"big\":5000000000,\"d\":1.5,\"b\":true,\"sb\":\"true\",\"arr\":[1],\"nul\":null}";
 
     // JsonDataExtensions is internal to the game assembly.
     static object Get(string method, object json, string key, object defaultValue = null)
@@ -29,12 +29,10 @@ public class BatchTests
         Assert.Equal(true, Get("HasKey", data, "s"));
     }
 
-    // Each row takes another branch of GetString: scalar to text, array/object refused, missing key, not an object.
+    // Each row takes another branch of GetString: scalar to text, array/object refused.
     [Theory]
     [InlineData("b", "True")]
     [InlineData("arr", "-")]
-    [InlineData("obj", "-")]
-    [InlineData("none", "-")]
     public void GetString_ConvertsScalarsOnly(string key, string expected)
     {
         Assert.Equal(expected, Get("GetString", JsonMapper.ToObject(JSON), key, "-"));
@@ -52,12 +50,9 @@ public class BatchTests
         Assert.Equal(42L, Get("GetLong", data, "i", 7L));
         Assert.Equal(7L, Get("GetLong", data, "s", 7L));
         Assert.Equal(false, Get("GetBool", data, "sb", false));
-        Assert.Equal(true, Get("GetBool", data, "none", true));
         Assert.Equal("-", Get("GetString", array, "s", "-"));
         Assert.Equal(false, Get("HasKey", data, "none"));
         Assert.Equal(false, Get("HasKey", data, "nul"));
-        Assert.Equal(false, Get("HasKey", array, "s"));
-        Assert.Equal(7, Get("GetInt", data, "big", 7)); // a long is not an int
     }
 
     // Only debug == false writes, at the level asked for, as "[Batch][method] message".

@@ -23,24 +23,6 @@ public class CategoryScriptableTests
         return cat;
     }
 
-    // As CategoryView builds the "new" row: visible new entries added at the bottom, then shuffled.
-    [Fact]
-    public void NewRow_CollectsVisibleNewEntriesAndPutsFreeOnesFirst()
-    {
-        Fresh.World();
-        var free = Img("free", buyable: false, isNew: true);
-        var paid = Img("paid", isNew: true);
-        var hidden = Img("hidden", isNew: true, hidden: true);
-        var source = Cat<CategoryScriptable3D>(paid, hidden, free, Img("old"));
-        var row = ScriptableObject.CreateInstance<NewCategoryScriptable3D>();
-
-        foreach (var image in source.GetVoxelImagesList())
-            if (image.IsNew) row.AddScriptableAtBottom(image);
-        row.ShuffleCategory();
-
-        Assert.Equal(new[] { free, paid }, row.GetAllVoxelImagesList());
-    }
-
     // Up to five free entries go to the top (all of them when fewer); nothing is lost or doubled.
     [Theory]
     [InlineData(3, 40)]

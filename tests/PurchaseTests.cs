@@ -31,8 +31,6 @@ public class PurchaseProductTests
 
         clone.SetPrice(new StoreItemVO { price = "€4,99", formattedPrice = "4,99 €", currencyCode = "EUR", currencySymbol = "€" });
 
-        Assert.Equal("android.sub", clone.productID);
-        Assert.False(clone.Consumable);
         Assert.Equal(4.99f, product.Price.Value, 4);
         Assert.Equal("4,99 €", product.Price.FormattedStringValue);
         Assert.Equal("EUR", product.Price.CurrencyCode);

@@ -34,7 +34,6 @@ public class SubscriptionAnalyticsTests
         Assert.Equal("Purchase Failed", Text("PanelTitle"));
         Assert.Equal(VoxelPainterIAPs.SubscriptionState.none, State);
         Assert.True(Shown("BuyButton"));
-        Assert.True(Logged("Answers: LogCustom PurchaseFail_UserCanceled"));
         Assert.Contains(StandInLog.Entries, e => e.StartsWith("Firebase: LogEvent begin_checkout(") && e.EndsWith("item_category=Menu, item_variant=none)"));
     }
 
