@@ -143,6 +143,28 @@ public class AdvertsTests
         Assert.Single(Failures); // the second show's 60 s timeout was cancelled
     }
 
+    // A load that is never answered is given up when the 60 s timeout fires: the show fails once with
+    // the timeout's reason, and the next show is no longer blocked.
+    [Fact]
+    public void Rewarded_LoadNeverAnswered_FailsWhenTheTimeoutFires()
+    {
+        var ads = NewAdverts();
+        AdsStandIn.LeaveLoadsUnanswered = true;
+        var calls = new List<string>();
+
+        ads.ShowRewarded(REWARD, () => calls.Add("complete"), null, () => calls.Add("failed"), null);
+        EngineHost.Run(59f);
+        Assert.Empty(calls);
+        EngineHost.Run(2f);
+        Assert.Equal(new[] { "failed" }, calls);
+        Assert.Equal(new[] { "Rewarded ad loading killed after timeout" }, Failures);
+
+        AdsStandIn.LeaveLoadsUnanswered = false;
+        ads.ShowRewarded(REWARD, () => calls.Add("complete"), null, () => calls.Add("failed"), null);
+        Frames();
+        Assert.Equal(new[] { "failed", "complete" }, calls);
+    }
+
     // The banner loads hidden at start; show and hide toggle it.
     [Fact]
     public void Banner_LoadsHidden_ShowAndHideToggleIt()

@@ -12,23 +12,31 @@ namespace GoogleMobileAds.Api
 		/// <summary>While set, every ad load fails with AdFailedToLoadEventArgs.</summary>
 		public static bool FailLoads;
 
-		/// <summary>Clears FailLoads and replaces the rewarded-video singleton and its listeners.</summary>
+		/// <summary>While set, ad loads are never answered: neither loaded nor failed.</summary>
+		public static bool LeaveLoadsUnanswered;
+
+		/// <summary>Clears FailLoads and LeaveLoadsUnanswered and replaces the rewarded-video singleton and its listeners.</summary>
 		public static void Reset()
 		{
 			FailLoads = false;
+			LeaveLoadsUnanswered = false;
 			RewardBasedVideoAd.s_instance = new RewardBasedVideoAd();
 		}
 
 		/// <summary>Whether a load fills; the ad marks itself loaded, then raises the event.</summary>
 		internal static bool Fills(string kind, string unitId)
 		{
-			StandInLog.Record("Ads", kind + " " + unitId + (FailLoads ? " failed to load" : " loaded"));
-			return !FailLoads;
+			StandInLog.Record("Ads", kind + " " + unitId + (LeaveLoadsUnanswered ? " left unanswered" : FailLoads ? " failed to load" : " loaded"));
+			return !FailLoads && !LeaveLoadsUnanswered;
 		}
 
 		/// <summary>Answers a load on the next frame, as the SDK answers later than the call.</summary>
 		internal static void RaiseLoad(object ad, bool filled, EventHandler<EventArgs> loaded, EventHandler<AdFailedToLoadEventArgs> failed)
 		{
+			if (LeaveLoadsUnanswered)
+			{
+				return;
+			}
 			Loom.Initialize();
 			Loom.QueueOnMainThread(() =>
 			{
