@@ -61,7 +61,7 @@ public static class Program
             case "tap": Tap(new Vector2(F(1), F(2))); break;
             case "drag": Drag(new Vector2(F(1), F(2)), new Vector2(F(3), F(4)), a.Length > 5 ? int.Parse(a[5]) : 30); break;
             case "pinch": Pinch(new Vector2(F(1), F(2)), F(3), F(4)); break;
-            case "voxel": Tap(VoxelOnScreen(int.Parse(a[1]), int.Parse(a[2]), int.Parse(a[3]))); break;
+            case "voxel": Voxel(int.Parse(a[1]), int.Parse(a[2]), int.Parse(a[3]), a.Length > 4 ? int.Parse(a[4]) : 0); break;
             case "click": Click(a[1]); break;
             case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); break;
             case "wait": Wait(F(1)); break;
@@ -69,7 +69,7 @@ public static class Program
             case "resume": EngineHost.SendPause(false); EngineHost.SendFocus(true); Wait(0.5f); break;
             case "look": Look(); break;
             case "quit": return false;
-            default: Console.WriteLine("? tap X Y | drag X1 Y1 X2 Y2 [frames] | pinch X Y FROM TO | voxel X Y Z | click NAME | key NAME | wait SECONDS | pause | resume | look | quit"); break;
+            default: Console.WriteLine("? tap X Y | drag X1 Y1 X2 Y2 [frames] | pinch X Y FROM TO | voxel X Y Z [frames] | click NAME | key NAME | wait SECONDS | pause | resume | look | quit"); break;
         }
         return true;
     }
@@ -113,6 +113,14 @@ public static class Program
         }
         EngineHost.SetTouches();
         Wait(0.5f);
+    }
+
+    // Taps where voxel (x, y, z) is on screen; with frames, holds a slow drag of that many frames there instead.
+    public static void Voxel(int x, int y, int z, int frames)
+    {
+        Vector2 at = VoxelOnScreen(x, y, z);
+        if (frames > 0) Drag(at, at, frames);
+        else Tap(at);
     }
 
     public static Vector2 VoxelOnScreen(int x, int y, int z)

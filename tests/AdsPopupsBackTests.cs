@@ -22,13 +22,6 @@ public class AdsPopupsBackTests
         Program.Tap(Program.VoxelOnScreen(0, 2, 0));
     }
 
-    // A slow drag held on a voxel (red ones: (1,2) and (0,1) after StartPainting).
-    static void Stroke(int x, int y)
-    {
-        Vector2 at = Program.VoxelOnScreen(x, y, 0);
-        Program.Drag(at, at + new Vector2(1, 0), 40);
-    }
-
     // Job 15: 30 s of painting after the first stroke, the next stroke gets an interstitial; then every 120 s.
     [Fact]
     public void Job15_InterstitialOnAStrokeAfterTheStartTime_ThenAfterEachInterval()
@@ -40,7 +33,7 @@ public class AdsPopupsBackTests
         Program.Wait(2f);
         Assert.True(UI._AdTimerFinished);
 
-        Stroke(1, 2);
+        Program.Voxel(1, 2, 0, 40);
         Assert.Equal(1, Interstitials);
         Assert.False(UI._AdTimerFinished);
         Assert.True(Adverts.instance.IsBannerLoaded() && Adverts.instance.IsBannerHidden());
@@ -49,7 +42,7 @@ public class AdsPopupsBackTests
         Assert.False(UI._AdTimerFinished);
         Program.Wait(4f);
         Assert.True(UI._AdTimerFinished);
-        Stroke(0, 1);
+        Program.Voxel(0, 1, 0, 40);
         Assert.Equal(2, Interstitials);
     }
 
@@ -71,13 +64,13 @@ public class AdsPopupsBackTests
 
         AdsStandIn.FailLoads = true;
         Program.Click("0");
-        Stroke(1, 2);
+        Program.Voxel(1, 2, 0, 40);
         Assert.Equal(0, Interstitials);
         Assert.True(UI._AdTimerFinished);
         Assert.Equal(Scenes.Colors['r'], (Color32)VoxelColorController.Instance.ObjectVolume.GetVoxelAtArrayPosition(1, 2, 0).Value.Color);
 
         AdsStandIn.FailLoads = false;
-        Stroke(0, 1);
+        Program.Voxel(0, 1, 0, 40);
         Assert.Equal(1, Interstitials);
         Program.Wait(8f);
         Assert.False(UI._AdTimerFinished);
@@ -99,7 +92,7 @@ public class AdsPopupsBackTests
         Assert.False(UI._AdTimerFinished);
 
         UI._AdTimerFinished = true;
-        Stroke(1, 2);
+        Program.Voxel(1, 2, 0, 40);
         Assert.Equal(0, Interstitials);
         Assert.False(UI._AdTimerFinished);
     }
