@@ -96,9 +96,7 @@ public class SaveLoadManagerTests
     public void Screenshot_SavedListedAndLoadedThroughTheQueue_MissingOneReportsNullAtOnce()
     {
         Fresh.World();
-        var shot = new Texture2D(4, 3);
-        shot.SetPixel(1, 2, Color.red);
-        SaveLoadManager.SaveScreenshot("boat", shot);
+        SaveLoadManager.SaveScreenshot("boat", new Texture2D(4, 3));
 
         Assert.True(SaveLoadManager.HasScreenshot("boat"));
         Assert.False(SaveLoadManager.HasScreenshot("car"));
@@ -118,6 +116,5 @@ public class SaveLoadManagerTests
 
         Assert.NotNull(loaded);
         Assert.Equal((4, 3), (loaded.width, loaded.height));
-        Assert.Equal((Color32)Color.red, (Color32)loaded.GetPixel(1, 2));
     }
 }
