@@ -256,14 +256,17 @@ public class ComponentsTests
         Near(new Vector3(10, 20, 0), ledTarget.position);
     }
 
-    [Fact]
-    public void DisableAnimationOnWeakDevice_KeepsTheAnimatorOnADeviceWithEnoughMemory()
+    [Theory]
+    [InlineData(512, false)]
+    [InlineData(4096, true)]
+    public void DisableAnimationOnWeakDevice_StopsTheAnimatorOnlyUnder900MB(int memory, bool animated)
     {
         Fresh.World();
+        EngineHost.SetDevice(memory, "Android OS 10 / API-29");
         GameObject go = Asleep("Anim", typeof(Animator), typeof(DisableAnimationOnWeakDevice));
         EngineHost.SetField(go.GetComponent<DisableAnimationOnWeakDevice>(), "_Animator", go.GetComponent<Animator>());
-        go.SetActive(true);     // the stand-in device reports 4096 MB
-        Assert.True(go.GetComponent<Animator>().enabled);
+        go.SetActive(true);
+        Assert.Equal(animated, go.GetComponent<Animator>().enabled);
     }
 
     [Theory]

@@ -29,10 +29,19 @@ namespace UnityEngine
         internal static void ClearEvents() => logMessageReceived = null;
     }
 
+    // The device is set by the host (EngineHost.SetDevice); until then, an Android 10 phone with 4 GB.
     public static class SystemInfo
     {
-        public static string operatingSystem => "Android OS 10 / API-29";
-        public static int systemMemorySize => 4096;
+        public static string operatingSystem { get; internal set; }
+        public static int systemMemorySize { get; internal set; }
+
+        internal static void Reset()
+        {
+            operatingSystem = "Android OS 10 / API-29";
+            systemMemorySize = 4096;
+        }
+
+        static SystemInfo() => Reset();
     }
 
     public static class Resources

@@ -13,14 +13,15 @@ namespace UnityEngine
         // Set by Application.Quit(); the host stops when it sees it.
         public static bool QuitRequested { get; set; }
 
-        // Destroys every object (no messages), forgets scenes and pending loads, resets time, input,
-        // reachability and logMessageReceived, and reloads PlayerPrefs from the given folder.
+        // Destroys every object (no messages), forgets scenes and pending loads, resets time, input, the
+        // device, reachability and logMessageReceived, and reloads PlayerPrefs from the given folder.
         // Registered scene builders stay.
         public static void Reset(string persistentDataPath)
         {
             Engine.Clear();
             Time.Reset();
             Input.Reset();
+            SystemInfo.Reset();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -54,6 +55,13 @@ namespace UnityEngine
         public static void Run(float seconds, float deltaTime = 1f / 30f)
         {
             for (float t = 0f; t < seconds - 1e-5f; t += deltaTime) Step(deltaTime);
+        }
+
+        // What SystemInfo reports from now on: memory in megabytes and the operating system's name.
+        public static void SetDevice(int systemMemorySize, string operatingSystem)
+        {
+            SystemInfo.systemMemorySize = systemMemorySize;
+            SystemInfo.operatingSystem = operatingSystem;
         }
 
         public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
