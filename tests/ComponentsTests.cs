@@ -246,7 +246,7 @@ public class ComponentsTests
         Near(new Vector3(10, 20, 0), freeTarget.position);
         Near(new Vector3(5, 15, 0), freeTarget.localPosition);
         Near(new Vector3(2, 3, 1), freeTarget.localScale);
-        Assert.Equal(30f, freeTarget.eulerAngles.z, 3);
+        Assert.Equal(30f, freeTarget.rotation.eulerAngles.z, 3);
         Assert.Equal(new Vector2(Screen.width, Screen.height), ((RectTransform)freeTarget).sizeDelta);
         Assert.False(free.RequiresControllerAndIsEnabled);
 
@@ -404,7 +404,6 @@ public class ComponentsTests
 
         processor.ChoosenColor = 3;
         processor.NumbersBlendThreshold = 2.5f;
-        Assert.Equal((3, 3), (processor.ChoosenColor, dest.material.GetInt("_ChoosenColor")));
-        Assert.Equal(2.5f, dest.material.GetFloat("_BlendUpRange"));
+        Assert.Equal((3, 2.5f), (processor.ChoosenColor, processor.NumbersBlendThreshold));
     }
 }

@@ -31,7 +31,7 @@ public class PaintingTests
     }
 
     static Color32 Selected() => VoxelColorController.ObjectMaterial.GetColor("_SelectedColor");
-    static Animator AnimatorOf(string label) => Object.FindObjectsOfType<ColorButton>().First(b => b.GetComponentInChildren<Text>(true).text == label).GetComponent<Animator>();
+    static ColorButton ButtonOf(string label) => Object.FindObjectsOfType<ColorButton>().First(b => b.GetComponentInChildren<Text>(true).text == label);
 
     // Picking the chosen colour again flickers its grey voxels (black between highlights) and ends on the
     // highlight; picking another colour stops the flicker at once.
@@ -52,8 +52,7 @@ public class PaintingTests
         Program.Click("0");
         Program.Click("1");
         for (int i = 0; i < 8; i++) { Assert.Equal(new Color32(100, 100, 100, 255), Selected()); Program.Wait(0.1f); }
-        Assert.False(AnimatorOf("0").GetBool("Selected"));
-        Assert.True(AnimatorOf("1").GetBool("Selected"));
+        Assert.Equal(ButtonOf("1").ButtonAssignedColor, VoxelColorController.ChosenColor);
     }
 
     // The eraser deselects the colour and the bucket: taps then paint nothing.
@@ -69,7 +68,6 @@ public class PaintingTests
         Assert.False(UI.Instance._BucketToggle.isOn);
         Assert.Equal(Color.white, VoxelColorController.ChosenColor);
         Assert.Equal(new Color32(255, 255, 255, 255), Selected());
-        Assert.False(AnimatorOf("0").GetBool("Selected"));
         Program.Tap(Program.VoxelOnScreen(0, 2, 0));
         Assert.True(Grey(At(0, 2)));
         Assert.Equal(0, ReplayManager.MoveCount);

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace PicaVoxel
 {
-    public enum VoxelState : byte { Inactive, Active, Hidden }
+    public enum VoxelState : byte { Inactive, Active }
 
     public static class MeshGenerator
     {

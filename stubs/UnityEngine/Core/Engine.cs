@@ -21,7 +21,7 @@ namespace UnityEngine
         static int s_DeferDepth;
 
         internal static readonly List<SceneData> LoadedScenes = new List<SceneData>();
-        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad") { loaded = true };
+        internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad");
         internal static SceneData ActiveScene, Building;
         internal static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
         internal static readonly List<Action> SceneOps = new List<Action>();
@@ -285,7 +285,7 @@ namespace UnityEngine
                 foreach (GameObject go in Objects.ToArray())
                     if (go.m_Scene == null && !go.m_IsAsset && go.m_Transform.m_Parent == null) DestroyNow(go);
             }
-            var scene = new SceneData(name) { loaded = true };
+            var scene = new SceneData(name);
             LoadedScenes.Add(scene);
             if (mode == LoadSceneMode.Single || ActiveScene == null) ActiveScene = scene;
             SceneData previous = Building;
@@ -301,7 +301,6 @@ namespace UnityEngine
             if (!LoadedScenes.Contains(scene)) return;
             foreach (GameObject go in Objects.ToArray())
                 if (go.m_Scene == scene && go.m_Transform.m_Parent == null) DestroyNow(go);
-            scene.loaded = false;
             LoadedScenes.Remove(scene);
             if (ActiveScene == scene) ActiveScene = LoadedScenes.Count > 0 ? LoadedScenes[0] : null;
         }
@@ -351,7 +350,6 @@ namespace UnityEngine
             }
             Objects.Clear(); Behaviours.Clear(); Coroutines.Clear(); Invokes.Clear(); PendingDestroys.Clear();
             s_Deferred.Clear(); s_DeferDepth = 0;
-            foreach (SceneData s in LoadedScenes) s.loaded = false;
             LoadedScenes.Clear(); SceneOps.Clear();
             ActiveScene = Building = null;
         }

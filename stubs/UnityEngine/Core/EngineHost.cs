@@ -64,13 +64,9 @@ namespace UnityEngine
             SystemInfo.operatingSystem = operatingSystem;
         }
 
-        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
-
         // Input held for the following frames; touches also move the mouse and hold "Fire1".
-        public static void SetMouse(Vector2 position, bool held) { Input.s_HostMouse = position; Input.s_HostMouseHeld = held; }
         public static void SetTouches(params Touch[] touches) => Input.s_HostTouches = touches ?? new Touch[0];
         public static void SetKey(KeyCode key, bool held) { if (held) Input.s_HostKeys.Add(key); else Input.s_HostKeys.Remove(key); }
-        public static void SetAxis(string name, float value) => Input.s_Axes[name] = value;
 
         public static void SendPause(bool paused) => Engine.SendToAll("OnApplicationPause", paused);
         public static void SendFocus(bool focus) => Engine.SendToAll("OnApplicationFocus", focus);

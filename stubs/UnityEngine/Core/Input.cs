@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Input, Touch, TouchPhase and KeyCode (engine not available here).
-// The host sets held states (EngineHost.SetMouse/SetTouches/SetKey/SetAxis); each frame derives the
+// The host sets held states (EngineHost.SetTouches/SetKey); each frame derives the
 // Down/Up flags and the touch phases and deltas. As on a phone, touches also drive the mouse and "Fire1".
 using System;
 using System.Collections.Generic;
@@ -22,10 +22,8 @@ namespace UnityEngine
     {
         // Held by the host for the next frames.
         internal static Vector2 s_HostMouse;
-        internal static bool s_HostMouseHeld;
         internal static Touch[] s_HostTouches = new Touch[0];
         internal static readonly HashSet<KeyCode> s_HostKeys = new HashSet<KeyCode>();
-        internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         // This frame.
         static Touch[] s_Touches = new Touch[0];
@@ -39,7 +37,8 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" && s_MouseDown;
         public static bool GetButtonUp(string buttonName) => buttonName == "Fire1" && s_MouseUp;
         public static bool GetKeyDown(KeyCode key) => s_KeysDown.Contains(key);
-        public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
+        // No mouse wheel or stick on a phone: every axis is at rest.
+        public static float GetAxis(string axisName) => 0f;
 
         internal static void BeginFrame()
         {
@@ -59,7 +58,7 @@ namespace UnityEngine
             s_Touches = now.ToArray();
 
             if (s_HostTouches.Length > 0) s_HostMouse = s_HostTouches[0].position;
-            bool held = s_HostMouseHeld || s_HostTouches.Length > 0;
+            bool held = s_HostTouches.Length > 0;
             s_MouseDown = held && !s_Mouse;
             s_MouseUp = !held && s_Mouse;
             s_Mouse = held;
@@ -73,8 +72,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_HostMouse = Vector2.zero; s_HostMouseHeld = false; s_HostTouches = new Touch[0];
-            s_HostKeys.Clear(); s_Axes.Clear();
+            s_HostMouse = Vector2.zero; s_HostTouches = new Touch[0];
+            s_HostKeys.Clear();
             s_Touches = new Touch[0]; s_Mouse = s_MouseDown = s_MouseUp = false;
             s_Keys.Clear(); s_KeysDown.Clear();
             mousePosition = Vector3.zero;

@@ -29,14 +29,11 @@ namespace UnityEngine
         public override int GetHashCode() => m_Id;
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, (position, rotation));
 
         // Destroy takes effect at the end of the frame (or after t seconds).
         public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) Engine.PendingDestroys.Add((obj, Time.time + t)); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine.SceneManagement
     internal sealed class SceneData
     {
         internal readonly string name;
-        internal bool loaded;
         internal SceneData(string name) { this.name = name; }
     }
 
@@ -17,7 +16,6 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData m_Data;
         internal Scene(SceneData data) { m_Data = data; }
         public string name => m_Data?.name;
-        public bool isLoaded => m_Data != null && m_Data.loaded;
     }
 
     public static class SceneManager

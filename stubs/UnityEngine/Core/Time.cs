@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Time and UnityEngine.Screen (engine not available here): driven by
-// EngineHost.Step and EngineHost.SetScreen.
+// Stand-in for Unity's UnityEngine.Time and UnityEngine.Screen (engine not available here): time is driven
+// by EngineHost.Step; the screen is a 1080x1920 phone's.
 namespace UnityEngine
 {
     public static class Time
@@ -9,7 +9,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
 
@@ -33,7 +32,7 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; internal set; } = 1080;
-        public static int height { get; internal set; } = 1920;
+        public static int width => 1080;
+        public static int height => 1920;
     }
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
             get => m_Parent != null ? m_Parent.rotation * m_LocalRotation : m_LocalRotation;
             set => m_LocalRotation = m_Parent != null ? Quaternion.Inverse(m_Parent.rotation) * value : value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         internal Vector3 lossyScale => m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;

@@ -1,6 +1,5 @@
 // Stand-in for Unity's yield instructions (engine not available here): YieldInstruction, Coroutine,
-// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitWhile, WaitUntil,
-// CustomYieldInstruction, AsyncOperation.
+// WaitForSeconds, WaitForEndOfFrame, WaitWhile, CustomYieldInstruction, AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,33 +53,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Time;
-        float m_Until = -1f;
-        public WaitForSecondsRealtime(float time) { m_Time = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0f) m_Until = Time.realtimeSinceStartup + m_Time;
-                return Time.realtimeSinceStartup < m_Until;
-            }
-        }
-    }
-
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
         public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => m_Predicate();
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
     }
 
     public class AsyncOperation : YieldInstruction

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Shader and UnityEngine.Material (engine not available here):
-// a material holds named colour, float, int and texture properties; nothing is drawn.
+// a material holds named colour, float and int properties; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,7 +24,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 
         public Material(Shader shader)
         {
@@ -38,29 +37,16 @@ namespace UnityEngine
             name = source.name;
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
             m_Floats = new Dictionary<string, float>(source.m_Floats);
-            m_Textures = new Dictionary<string, Texture>(source.m_Textures);
         }
 
         public Shader shader { get; set; }
-
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color c) ? c : default(Color);
 
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float f) ? f : 0f;
 
         // Unity keeps ints as floats on the material.
         public void SetInt(string name, int value) => m_Floats[name] = value;
-        public int GetInt(string name) => (int)GetFloat(name);
-
-        public void SetTexture(string name, Texture value) => m_Textures[name] = value;
-        public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out Texture t) ? t : null;
-
-        // Without shader sources, a property exists once something has set it.
-        public bool HasProperty(string name) =>
-            m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name) || m_Textures.ContainsKey(name);
     }
 }

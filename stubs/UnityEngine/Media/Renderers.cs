@@ -7,8 +7,6 @@ namespace UnityEngine
         private Material[] m_Materials = new Material[0];
         private int m_InstancedFor;   // the instance id that owns copies (a clone of this renderer does not)
 
-        public bool enabled { get; set; } = true;
-
         public Material sharedMaterial
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
@@ -26,12 +24,6 @@ namespace UnityEngine
         {
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; m_InstancedFor = GetInstanceID(); }
-        }
-
-        public Material[] materials
-        {
-            get { Instance(); return sharedMaterials; }
-            set { sharedMaterials = value; m_InstancedFor = GetInstanceID(); }
         }
 
         // No mesh here: the world bounds are an empty box at the object's position.

@@ -4,8 +4,8 @@ namespace UnityEngine.UI.Extensions
 {
     public class Gradient2 : MonoBehaviour
     {
-        public enum Type { Horizontal, Vertical, Radial, Diamond }
-        public enum Blend { Override, Add, Multiply }
+        public enum Type { Horizontal, Vertical }
+        public enum Blend { Override, Multiply = 2 }
 
         [SerializeField] Type _gradientType;
         [SerializeField] Blend _blendMode = Blend.Multiply;

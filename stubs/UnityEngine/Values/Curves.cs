@@ -12,10 +12,6 @@ namespace UnityEngine
         public float outTangent;
 
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-        }
     }
 
     // Cubic Hermite between neighbouring keys; clamped to the first/last key outside their range.
@@ -72,7 +68,7 @@ namespace UnityEngine
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    // Blends linearly between keys; a new gradient is opaque white, as Unity's is.
+    // Holds its keys (nothing is drawn); a new gradient is opaque white, as Unity's is.
     [Serializable]
     public class Gradient
     {
@@ -81,35 +77,8 @@ namespace UnityEngine
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            m_ColorKeys = Sorted(colorKeys, k => k.time);
-            m_AlphaKeys = Sorted(alphaKeys, k => k.time);
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Blend(m_ColorKeys, k => k.time, k => k.color, time, Color.white);
-            Color a = Blend(m_AlphaKeys, k => k.time, k => new Color(k.alpha, 0f, 0f, 0f), time, new Color(1f, 0f, 0f, 0f));
-            return new Color(c.r, c.g, c.b, a.r);
-        }
-
-        private static T[] Sorted<T>(T[] keys, Func<T, float> timeOf)
-        {
-            T[] copy = (T[])(keys ?? new T[0]).Clone();
-            Array.Sort(copy, (p, q) => timeOf(p).CompareTo(timeOf(q)));
-            return copy;
-        }
-
-        private static Color Blend<T>(T[] keys, Func<T, float> timeOf, Func<T, Color> valueOf, float time, Color none)
-        {
-            if (keys.Length == 0) return none;
-            if (time <= timeOf(keys[0])) return valueOf(keys[0]);
-            for (int i = 1; i < keys.Length; i++)
-            {
-                float t0 = timeOf(keys[i - 1]), t1 = timeOf(keys[i]);
-                if (time <= t1)
-                    return t1 > t0 ? Color.Lerp(valueOf(keys[i - 1]), valueOf(keys[i]), (time - t0) / (t1 - t0)) : valueOf(keys[i]);
-            }
-            return valueOf(keys[keys.Length - 1]);
+            m_ColorKeys = (GradientColorKey[])colorKeys.Clone();
+            m_AlphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
         }
     }
 }

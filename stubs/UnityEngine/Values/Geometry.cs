@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 extents { get => m_Extents; set => m_Extents = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
         public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
 
@@ -50,8 +49,8 @@ namespace UnityEngine
 
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector3 origin => m_Origin;
+        public Vector3 direction => m_Direction;
 
         public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }

@@ -11,7 +11,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / PI;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
         public static float Floor(float f) => (float)Math.Floor(f);
@@ -26,12 +25,10 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     }
 
-    // Seedable and shared, like Unity's; used from the main thread.
+    // Shared, like Unity's; used from the main thread.
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-
-        public static void InitState(int seed) { rng = new System.Random(seed); }
+        private static readonly System.Random rng = new System.Random();
 
         // 0..1 inclusive, as Unity documents.
         public static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
