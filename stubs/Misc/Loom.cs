@@ -1,4 +1,5 @@
-// Stand-in for the project's Loom helper (runs work queued from any thread on the main thread).
+// Stand-in for Loom, the main-thread dispatcher script that Unity games copy in from the Unity community
+// (outside code, not in this repository): work queued from any thread runs in the runner's next Update.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI layout groups (engine not available here). They hold their state only;
-// children are not arranged.
+// Stand-in for Unity's UnityEngine.UI layout groups (engine not available here): the component types only,
+// with no settings and no state; children are not arranged.
 namespace UnityEngine.UI
 {
     public abstract class LayoutGroup : MonoBehaviour
