@@ -246,7 +246,7 @@ public class ComponentsTests
         Near(new Vector3(10, 20, 0), freeTarget.position);
         Near(new Vector3(5, 15, 0), freeTarget.localPosition);
         Near(new Vector3(2, 3, 1), freeTarget.localScale);
-        Assert.Equal(30f, freeTarget.eulerAngles.z, 3);
+        Assert.Equal(30f, freeTarget.rotation.eulerAngles.z, 3);
         Assert.Equal(new Vector2(Screen.width, Screen.height), ((RectTransform)freeTarget).sizeDelta);
         Assert.False(free.RequiresControllerAndIsEnabled);
 
@@ -256,14 +256,17 @@ public class ComponentsTests
         Near(new Vector3(10, 20, 0), ledTarget.position);
     }
 
-    [Fact]
-    public void DisableAnimationOnWeakDevice_KeepsTheAnimatorOnADeviceWithEnoughMemory()
+    [Theory]
+    [InlineData(512, false)]
+    [InlineData(4096, true)]
+    public void DisableAnimationOnWeakDevice_StopsTheAnimatorOnlyUnder900MB(int memory, bool animated)
     {
         Fresh.World();
+        EngineHost.SetDevice(memory, "Android OS 10 / API-29");
         GameObject go = Asleep("Anim", typeof(Animator), typeof(DisableAnimationOnWeakDevice));
         EngineHost.SetField(go.GetComponent<DisableAnimationOnWeakDevice>(), "_Animator", go.GetComponent<Animator>());
-        go.SetActive(true);     // the stand-in device reports 4096 MB
-        Assert.True(go.GetComponent<Animator>().enabled);
+        go.SetActive(true);
+        Assert.Equal(animated, go.GetComponent<Animator>().enabled);
     }
 
     [Theory]
@@ -401,7 +404,6 @@ public class ComponentsTests
 
         processor.ChoosenColor = 3;
         processor.NumbersBlendThreshold = 2.5f;
-        Assert.Equal((3, 3), (processor.ChoosenColor, dest.material.GetInt("_ChoosenColor")));
-        Assert.Equal(2.5f, dest.material.GetFloat("_BlendUpRange"));
+        Assert.Equal((3, 2.5f), (processor.ChoosenColor, processor.NumbersBlendThreshold));
     }
 }

@@ -4,10 +4,10 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum RuntimePlatform { Android = 11 }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
+    public enum ThreadPriority { Low = 0, Normal = 2 }
 
     public static class Application
     {
@@ -29,10 +29,19 @@ namespace UnityEngine
         internal static void ClearEvents() => logMessageReceived = null;
     }
 
+    // The device is set by the host (EngineHost.SetDevice); until then, an Android 10 phone with 4 GB.
     public static class SystemInfo
     {
-        public static string operatingSystem => "Android OS 10 / API-29";
-        public static int systemMemorySize => 4096;
+        public static string operatingSystem { get; internal set; }
+        public static int systemMemorySize { get; internal set; }
+
+        internal static void Reset()
+        {
+            operatingSystem = "Android OS 10 / API-29";
+            systemMemorySize = 4096;
+        }
+
+        static SystemInfo() => Reset();
     }
 
     public static class Resources

@@ -13,14 +13,15 @@ namespace UnityEngine
         // Set by Application.Quit(); the host stops when it sees it.
         public static bool QuitRequested { get; set; }
 
-        // Destroys every object (no messages), forgets scenes and pending loads, resets time, input,
-        // reachability and logMessageReceived, and reloads PlayerPrefs from the given folder.
+        // Destroys every object (no messages), forgets scenes and pending loads, resets time, input, the
+        // device, reachability and logMessageReceived, and reloads PlayerPrefs from the given folder.
         // Registered scene builders stay.
         public static void Reset(string persistentDataPath)
         {
             Engine.Clear();
             Time.Reset();
             Input.Reset();
+            SystemInfo.Reset();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -56,13 +57,16 @@ namespace UnityEngine
             for (float t = 0f; t < seconds - 1e-5f; t += deltaTime) Step(deltaTime);
         }
 
-        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
+        // What SystemInfo reports from now on: memory in megabytes and the operating system's name.
+        public static void SetDevice(int systemMemorySize, string operatingSystem)
+        {
+            SystemInfo.systemMemorySize = systemMemorySize;
+            SystemInfo.operatingSystem = operatingSystem;
+        }
 
         // Input held for the following frames; touches also move the mouse and hold "Fire1".
-        public static void SetMouse(Vector2 position, bool held) { Input.s_HostMouse = position; Input.s_HostMouseHeld = held; }
         public static void SetTouches(params Touch[] touches) => Input.s_HostTouches = touches ?? new Touch[0];
         public static void SetKey(KeyCode key, bool held) { if (held) Input.s_HostKeys.Add(key); else Input.s_HostKeys.Remove(key); }
-        public static void SetAxis(string name, float value) => Input.s_Axes[name] = value;
 
         public static void SendPause(bool paused) => Engine.SendToAll("OnApplicationPause", paused);
         public static void SendFocus(bool focus) => Engine.SendToAll("OnApplicationFocus", focus);
