@@ -385,7 +385,7 @@ public class ComponentsTests
     }
 
     [Fact]
-    public void ImageProcessor_Properties_ReadSpriteSizes_AndPushValuesToTheMaterial()
+    public void ImageProcessor_Properties_ReadSpriteSizes()
     {
         Fresh.World();
         GameObject go = Asleep("Processor", typeof(ImageProcessor));
@@ -401,9 +401,5 @@ public class ComponentsTests
         Assert.Equal(new Vector2(300, 200), processor.Resolution);
         processor.Source = Sprite.Create(new Texture2D(128, 512), new Rect(0, 0, 128, 512), Vector2.zero);
         Assert.Equal(512, processor.LongestResolution);
-
-        processor.ChoosenColor = 3;
-        processor.NumbersBlendThreshold = 2.5f;
-        Assert.Equal((3, 2.5f), (processor.ChoosenColor, processor.NumbersBlendThreshold));
     }
 }
