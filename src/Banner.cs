@@ -76,7 +76,7 @@ public class Banner : MonoBehaviour
                 _RightSpritePremiumBadge.transform.localScale.x / _RightSprite.transform.localScale.x,
                 _RightSpritePremiumBadge.transform.localScale.y / _RightSprite.transform.localScale.y, 1);
 
-            float spriteWidth = _RightSprite.GetComponent<RectTransform>().rect.height;
+            float spriteWidth = _RightSprite.GetComponent<RectTransform>().rect.width;
             _RightSpritePremiumBadge.GetComponent<RectTransform>().anchoredPosition = new Vector2(spriteWidth * 0.5f - 10f, 5);
         }
         else

@@ -56,15 +56,13 @@ public class CalendarPeriod : CategoryScriptable
     }
 
     /// <summary>
-    /// Checks if specified DateTime is after the begin date of this period
+    /// Checks if specified DateTime is within this period, from its begin date to the end of its end date
     /// </summary>
     /// <param name="date"></param>
     /// <returns>true if so.</returns>
     public bool IsInDate(DateTime date)
     {
-        // Strict comparison. A date exactly at BeginDate's midnight does not count, and EndDate is
-        // not checked.
-        return date > BeginDate;
+        return date >= BeginDate && date.Date <= EndDate;
     }
 
 

@@ -73,8 +73,7 @@ public class CalendarScriptable : ScriptableObject
     void CacheCalendars()
     {
         _cachedActiveCalendars = new List<CalendarPeriod>();
-        // Today is midnight, so a period whose BeginDate is today fails the strict check in
-        // IsInDate and is only cached from the next day.
+        // Today is midnight, so a period whose BeginDate is today is cached from its first day.
         System.DateTime today = System.DateTime.Today;
         for (int i = 0; i < calendarPeriods.Count; i++)
         {

@@ -82,7 +82,9 @@ public class ColorButton : MonoBehaviour
 
     void OnEnable()
     {
-        if(_isActive)
+        // Only while its colour is still the chosen one: another colour, the eraser or the bucket
+        // deselected it.
+        if(_isActive && buttonChosenColor == VoxelColorController.ChosenColor)
         {
             UI.Instance.LastColorButtonAnimator(_Animator);
             SoundManager.Instance.PlayOKSound();

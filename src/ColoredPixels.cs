@@ -25,7 +25,6 @@ public struct ColoredPixels
     public override int GetHashCode()
     {
         int hashCode = -1823519222;
-        hashCode = hashCode * -1521134295 + base.GetHashCode();
         hashCode = hashCode * -1521134295 + EqualityComparer<Vector2Int>.Default.GetHashCode(position);
         return hashCode;
     }

@@ -66,7 +66,7 @@ public class Fireworks : MonoBehaviour
 
                 // The sound plays only on even indices, so there is about one sound for every two
                 // fireworks.
-                if (i % 2 == 0)
+                if (i % 2 == 0 && _FireworksSFX.Length > 0)
                 {
                     AudioSource.PlayClipAtPoint(_FireworksSFX[Random.Range(0, _FireworksSFX.Length)], SoundManager.Instance.transform.position, 0.3f);
                 }

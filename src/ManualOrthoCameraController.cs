@@ -155,6 +155,8 @@ public class ManualOrthoCameraController : MonoBehaviour
 
     void OnGUI()
     {
+        // OnGUI runs for several events a frame; zoom and easing are applied once, on the repaint.
+        if (Event.current.type != EventType.Repaint) return;
         if (VoxelColorController.ObjectMaterial == null) return;
         // Pan and zoom are disabled while painting, and the drag anchor is cleared so the next pan
         // does not jump.
@@ -172,7 +174,7 @@ public class ManualOrthoCameraController : MonoBehaviour
 
         VoxelColorController.ObjectMaterial.SetFloat(DISTANCE_PARAM,
             Mathf.Clamp01((_Camera.orthographicSize - (_MinOrthoSize + minMaxOffset)) / _MaxMinSizeDiff));
-        // The actual camera size eases toward the target every GUI event, including while the
+        // The actual camera size eases toward the target every frame, including while the
         // camera is locked.
         _Camera.orthographicSize = Mathf.Lerp(_Camera.orthographicSize, LerpOrthoSize,
             Time.smoothDeltaTime * LerpSpeed);
@@ -188,7 +190,7 @@ public class ManualOrthoCameraController : MonoBehaviour
 
     public void ZoomToCenter()
     {
-        if (!IsLocked && CanZoom)
+        if (!IsLocked && CanZoom && !IsZooming)
         {
             StartCoroutine(ModelZoom2D(Vector3.zero));
         }
@@ -348,9 +350,9 @@ public class ManualOrthoCameraController : MonoBehaviour
     {
         var normPos = _CameraPivot.localPosition;
         var res = ImageProcessor.Instance.Resolution;
-        // Projects the pivot onto the image edge; the larger of x and y chooses the vertical or
+        // Projects the pivot onto the image edge; the larger of |x| and |y| chooses the vertical or
         // horizontal side.
-        if (normPos.x > normPos.y) return new Vector3(Mathf.Sign(normPos.x) * res.x / 2, normPos.normalized.y * res.y);
+        if (Mathf.Abs(normPos.x) > Mathf.Abs(normPos.y)) return new Vector3(Mathf.Sign(normPos.x) * res.x / 2, normPos.normalized.y * res.y);
         return new Vector3(normPos.normalized.x * res.x, Mathf.Sign(normPos.y) * res.y / 2);
     }
 

@@ -111,8 +111,8 @@ public class PremiumOrSthPopup : VoxlySpecialPopup
 		_closeButton.onClick.RemoveAllListeners();
 		_closeButton.onClick.AddListener(() =>
 		{
-			// closeAction is never invoked; the close button only hides the popup.
 			gameObject.SetActive(false);
+			if (settings.closeAction != null) settings.closeAction();
 		});
 	}
 

@@ -83,6 +83,8 @@ public class ReplayManager : MonoBehaviour
 
     public bool isReplaying;
 
+    private bool isRecordingReplay;
+
     private int currentObjectNo;
 
     private float elapsedTime;
@@ -402,7 +404,9 @@ public class ReplayManager : MonoBehaviour
             SaveLoadManager.SaveScreenshot(CurrentMapName, Image);
         else
             SaveLoadManager.SaveScreenshot(mapName, Image);
+        Destroy(Image);
 
+        VoxelColorController.ObjectMaterial.SetFloat(BLEACH_PARAM, 0.8f);
         Instance.helpingCamera.rect = new Rect(0, 0, 1, 1);
         Instance.helpingCamera.backgroundColor = new Color(1, 1, 1, 1);
         Instance.helpingCamera.targetTexture = Instance.videoRenderTexture;
@@ -498,7 +502,7 @@ public class ReplayManager : MonoBehaviour
 
     private void OnPermissionGranted()
     {
-        AndroidPermissionsManager.RequestPermission(new[] { STORAGE_PERMISSION }, new AndroidPermissionCallback(grantedPermission => { }, deniedPermission => { }));
+        AndroidPermissionsManager.RequestPermission(new[] { STORAGE_PERMISSION }, new AndroidPermissionCallback(grantedPermission => { }, deniedPermission => OnPermissionRejected()));
     }
 
     private void OnPermissionRejected()
@@ -555,6 +559,7 @@ public class ReplayManager : MonoBehaviour
         yield return StartCoroutine(WaitShowingNotColoredModel());
 
         isReplaying = true;
+        isRecordingReplay = shouldRecord;
         yield return StartCoroutine(ColorNeccesaryFields(shouldRecord));
 
         // After a recorded or full-reveal replay, every voxel is colored and the model spins; a
@@ -587,8 +592,7 @@ public class ReplayManager : MonoBehaviour
         }
 
         VoxelColorController.Instance.RotationLocked = false;
-        // Bleach is restored to 0.8 after the replay. MakeScreenshot sets it to 0 and does not
-        // restore it.
+        // Bleach is 0.8 after the replay, as after any screenshot that MakeScreenshot renders at 0.
         VoxelColorController.ObjectMaterial.SetFloat(BLEACH_PARAM, 0.8f);
         isReplaying = false;
     }
@@ -823,13 +827,13 @@ public class ReplayManager : MonoBehaviour
 
     public void OnApplicationPause(bool focus)
     {
-        // Pausing mid-replay cancels the recording and returns to the menu instead of saving,
-        // which would otherwise render a screenshot during the replay.
+        // Pausing mid-recording cancels the recording and returns to the menu. Any other replay
+        // saves without a screenshot, which would otherwise be rendered during the replay.
         if (focus)
         {
-            if (!isReplaying)
+            if (!isReplaying || !isRecordingReplay)
             {
-                SaveGameState();
+                SaveGameState(!isReplaying);
             }
             else
             {

@@ -36,9 +36,9 @@ public class TestConvertCamera : MonoBehaviour
         var v2 = (corners[1] - camera.transform.position).normalized;
         camera.orthographic = false;
         float theta = Vector3.Angle(v1, v2);
-        // The angle is doubled. For example, corners 25° apart from the camera give a 50° vertical
-        // field of view.
-        var fov = 2 * theta;
+        // The angle between the opposite corners already spans the whole box. For example, corners
+        // 25° apart from the camera give a 25° field of view.
+        var fov = theta;
         camera.fieldOfView = fov;
     }
 }

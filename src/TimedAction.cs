@@ -69,13 +69,14 @@ public class TimedAction
 
     void TimerAction()
     {
+        // The timer is refilled to its max but stays off until EnableTimer or SetTimer is called,
+        // also from a subscriber below.
+        ResetTimer();
+        _bTimerOn = false;
+
         if (ActionFinishedTimer != null) // check if there was a subscriber to event
         {
             ActionFinishedTimer(); // fire the event
         }
-
-        // The timer is refilled to its max but stays off until EnableTimer or SetTimer is called.
-        ResetTimer();
-        _bTimerOn = false;
     }
 }

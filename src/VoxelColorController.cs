@@ -426,7 +426,7 @@ public class VoxelColorController : MonoBehaviour
             {
                 xRotated = safeXrot;
             }
-            _ObjectVolume.transform.Rotate(cam.transform.right, -roty);
+            _ObjectVolume.transform.Rotate(cam.transform.right, -roty, Space.World);
             _ObjectVolume.transform.Rotate(0, rotx, 0, Space.World);
         }
 
@@ -597,6 +597,9 @@ public class VoxelColorController : MonoBehaviour
         //Shoot a ray into the object
         CurrentVoxelHitCooldown -= Time.unscaledDeltaTime;
 
+        // Read before IsPainting is set below: true only on the first cooldown-expired frame of a
+        // drag, whose voxel gets the start particle.
+        bool firstVoxelInDrawing = (!IsPainting);
         if ((CurrentVoxelHitCooldown <= 0) && (!IsPainting))
         {
             IsPainting = true;
@@ -618,9 +621,6 @@ public class VoxelColorController : MonoBehaviour
             // Is it time for a new voxel hit, and has the finger moved?
             if (CurrentVoxelHitCooldown <= 0)
             {
-                // Reads true only on the first cooldown-expired frame of a drag, before the check
-                // above sets IsPainting; that voxel gets the start particle.
-                bool firstVoxelInDrawing = (!IsPainting);
                 bool voxelColorable = IsVoxelColorableWithCurrentColor(voxel);
                 if (voxelColorable)
                 {
@@ -697,7 +697,7 @@ public class VoxelColorController : MonoBehaviour
         Vector3Int currentVoxel = startVoxelPos;
 
         Voxel? voxel = _ObjectVolume.Frames[0].GetVoxelAtArrayPosition(startVoxelPos.x, startVoxelPos.y, startVoxelPos.z);
-        Voxel v = GetVoxelColor(voxel);
+        Voxel v = GetVoxelColor(voxel, true);
 
         // find out how many voxels to color
         bool[,,] allForColor = new bool[_ObjectVolume.XSize, _ObjectVolume.YSize, _ObjectVolume.ZSize];
@@ -709,7 +709,7 @@ public class VoxelColorController : MonoBehaviour
             Vector3Int visibleVoxel = visibleVoxels[i];
 
             Voxel? voxel2 = _ObjectVolume.Frames[0].GetVoxelAtArrayPosition(visibleVoxel.x, visibleVoxel.y, visibleVoxel.z);
-            Voxel voxel3 = GetVoxelColor(voxel2);
+            Voxel voxel3 = GetVoxelColor(voxel2, true);
 
             // Marks every voxel that may be filled. The queue walk below stays within these marks.
             if (v.Color.Equals(voxel3.Color))
@@ -965,17 +965,17 @@ public class VoxelColorController : MonoBehaviour
 
     /// <summary>
     /// Returns a copy of the voxel with the colour a paint action would give. White, meaning no
-    /// selection, gives the voxel's true colour. A colour with no mapping falls back to the stored
-    /// one.
+    /// selection, or trueColor (the bucket fills the touched colour whatever is chosen) gives the
+    /// voxel's true colour. A colour with no mapping falls back to the stored one.
     /// </summary>
-    private Voxel GetVoxelColor(Voxel? voxel)
+    private Voxel GetVoxelColor(Voxel? voxel, bool trueColor = false)
     {
         Voxel v = voxel.GetValueOrDefault();
 
         Voxel modifiedVoxel = v;
         try
         {
-            if (ChosenColor == Color.white)
+            if (trueColor || ChosenColor == Color.white)
             {
                 modifiedVoxel.Color = VoxelObjectParameters.Gray2color[v.Color];
             }

@@ -189,6 +189,13 @@ public class BucketCompletionCameraTests
         Assert.Equal(285f, volume.rotation.eulerAngles.y, 0);
         Assert.Equal(9, Coloured());
         Assert.Equal(9, ReplayManager.MoveCount);
+
+        // A vertical drag after the yaw tilts the model about the camera's right axis.
+        Vector3 right = Camera.main.transform.right;
+        float along = Vector3.Dot(volume.rotation * Vector3.up, right);
+        Program.Drag(new Vector2(540, 900), new Vector2(540, 1100), 30);
+        Assert.Equal(50f, Quaternion.Angle(volume.rotation, Quaternion.Euler(0, 285, 0)), 0);
+        Assert.Equal(along, Vector3.Dot(volume.rotation * Vector3.up, right), 3);
     }
 
     // The finished model tilts at most 115 degrees up and 55 down; drags at the screen's edge do not turn it.

@@ -8,11 +8,13 @@ using Xunit;
 // Job 26: CalendarPeriod / CalendarScriptable dates and CalendarTheme.Merge.
 public class CalendarTests
 {
-    static CalendarPeriod Period(DateTime begin, params string[] scenes)
+    static CalendarPeriod Period(DateTime begin, params string[] scenes) => Period(begin, begin.AddYears(1), scenes);
+
+    static CalendarPeriod Period(DateTime begin, DateTime end, params string[] scenes)
     {
         var period = ScriptableObject.CreateInstance<CalendarPeriod3D>();
         EngineHost.SetField(period, "beginTimeDMY", new Vector3Int(begin.Day, begin.Month, begin.Year));
-        EngineHost.SetField(period, "endTimeDMY", new Vector3Int(begin.Day, begin.Month, begin.Year + 1));
+        EngineHost.SetField(period, "endTimeDMY", new Vector3Int(end.Day, end.Month, end.Year));
         var images = scenes.Select(s =>
         {
             var image = ScriptableObject.CreateInstance<VoxelImageScriptable>();
@@ -33,15 +35,16 @@ public class CalendarTests
     }
 
     [Fact]
-    public void ActiveCalendars_HoldPeriodsBegunBeforeToday_NotTodaysOrFutureOnes()
+    public void ActiveCalendars_HoldPeriodsFromTheirFirstDayToTheirLastDay_NotEndedOrFutureOnes()
     {
         Fresh.World();
         DateTime today = DateTime.Today;
         CalendarPeriod past = Period(today.AddDays(-3), "a"), now = Period(today), future = Period(today.AddDays(2));
-        CalendarScriptable calendar = Calendar(future, past, now);
+        CalendarPeriod ended = Period(today.AddDays(-5), today.AddDays(-1)), ending = Period(today.AddDays(-5), today);
+        CalendarScriptable calendar = Calendar(future, past, ended, now, ending);
 
-        Assert.Equal(new[] { past }, calendar.ActiveCalendars);
-        Assert.Equal(new[] { past, now }, calendar.GetActiveCalendarsForDay(today.AddHours(1)));
+        Assert.Equal(new[] { past, now, ending }, calendar.ActiveCalendars);
+        Assert.Equal(new[] { past, now, ending }, calendar.GetActiveCalendarsForDay(today.AddHours(23)));
     }
 
     [Fact]
@@ -52,8 +55,10 @@ public class CalendarTests
 
         Assert.Equal(new DateTime(2026, 11, 3), period.BeginDate);
         Assert.Equal(new DateTime(2027, 11, 3), period.EndDate);
-        Assert.False(period.IsInDate(new DateTime(2026, 11, 3)));
-        Assert.True(period.IsInDate(new DateTime(2026, 11, 3, 0, 0, 1)));
+        Assert.False(period.IsInDate(new DateTime(2026, 11, 2, 23, 0, 0)));
+        Assert.True(period.IsInDate(new DateTime(2026, 11, 3)));
+        Assert.True(period.IsInDate(new DateTime(2027, 11, 3, 23, 0, 0)));
+        Assert.False(period.IsInDate(new DateTime(2027, 11, 4)));
         Assert.Equal("d0", period.GetScriptableForDate(new DateTime(2026, 11, 3, 23, 0, 0)).MainScene);
         Assert.Equal("d2", period.GetScriptableForDate(new DateTime(2026, 11, 5, 6, 0, 0)).MainScene);
         Assert.Null(period.GetScriptableForDate(new DateTime(2026, 11, 6)));

@@ -86,7 +86,7 @@ public class ComponentsTests
     }
 
     [Fact]
-    public void PremiumOrSthPopup_ShowPopup_ColoursByState_ReplacesOldActions_CloseOnlyHides()
+    public void PremiumOrSthPopup_ShowPopup_ColoursByState_ReplacesOldActions_CloseHidesAndCallsItsAction()
     {
         Fresh.World();
         var parent = new GameObject("Canvas");
@@ -120,7 +120,7 @@ public class ComponentsTests
         premium.onClick.Invoke();
         other.onClick.Invoke();
         close.onClick.Invoke();
-        Assert.Equal(new[] { "second premium", "second other" }, calls);
+        Assert.Equal(new[] { "second premium", "second other", "second close" }, calls);
         Assert.False(popup.gameObject.activeSelf);
     }
 
@@ -300,7 +300,7 @@ public class ComponentsTests
     }
 
     [Fact]
-    public void TestConvertCamera_SetsPerspectiveFovToTwiceTheCornerAngle()
+    public void TestConvertCamera_SetsPerspectiveFovToTheCornerAngle()
     {
         Fresh.World();
         var model = new GameObject("Model");
@@ -317,7 +317,7 @@ public class ComponentsTests
         Vector3 c0 = new Vector3(1.5f, 0.5f, 0.5f) - cam.transform.position, c1 = new Vector3(2.5f, 1.5f, -0.5f) - cam.transform.position;
         double angle = Math.Acos(Vector3.Dot(c0, c1) / (c0.magnitude * c1.magnitude)) * 180 / Math.PI;
         Assert.False(cam.orthographic);
-        Assert.Equal(2 * angle, cam.fieldOfView, 2);
+        Assert.Equal(angle, cam.fieldOfView, 2);
     }
 
     [Fact]

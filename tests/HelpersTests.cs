@@ -137,6 +137,14 @@ public class HelpersTests
         Assert.Equal(1, fired);
         Tick(timer, 1);
         Assert.Equal(2, fired);
+
+        timer.ActionFinishedTimer += () => timer.SetTimer(0.5f);    // a subscriber restarts it
+        timer.EnableTimer(true);
+        Tick(timer, 5);
+        Assert.Equal(3, fired);
+        Assert.True(timer.IsTimerOn);
+        Tick(timer, 3);
+        Assert.Equal(4, fired);
     }
 
     [Fact]

@@ -155,7 +155,7 @@ public class SaveShareTests
     }
 
     [Fact]
-    public void Reopening_ReplaysTheSavedMovesAndCountsThem_PausingMidReplayLeavesWithoutSaving()
+    public void Reopening_ReplaysTheSavedMovesAndCountsThem_PausingMidReplaySavesWithoutAScreenshot()
     {
         Launch();
         Fresh.Open(Scenes.Cat);
@@ -178,14 +178,17 @@ public class SaveShareTests
         Assert.True(ReplayManager.Instance.isReplaying);
         File.Delete(SaveLoadManager.GetScreenshotDirectoryForSpecifiedMap(Map));
         Pause();
-        Program.Wait(1f);
-        Assert.Equal("Menu", string.Join(",", Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount)
+        Resume();
+        Program.Wait(2f);
+        Assert.Equal("Menu,Gamelogic,Cat", string.Join(",", Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount)
             .Select(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).name)));
         Assert.False(SaveLoadManager.HasScreenshot(Map));
+        Assert.Equal(3, Saved);
+        Assert.Equal(Scenes.Colors['r'], At(0, 1));
     }
 
     [Fact]
-    public void ShareWithStorageRefused_ReplaysAndRevealsWithoutRecordingOrSharing()
+    public void ShareWithStorageRefusedOrDenied_ReplaysAndRevealsWithoutRecordingOrSharing()
     {
         Launch();
         Fresh.Open(Scenes.Cat);
@@ -202,6 +205,14 @@ public class SaveShareTests
         Assert.True(Shown("ShareButton"));
         Program.Click("ShareButton");
         Assert.Equal("Permission", Text("PanelTitle"));
+
+        AndroidPermissionsManager.DenyNextRequest = true;   // agreed on the panel, denied in the system dialog
+        Program.Click("OkButton");
+        Assert.True(Grey(At(2, 0)));
+        Program.Wait(8f);
+        Assert.Empty(Shares);
+        Assert.Equal(Scenes.Colors['b'], At(2, 0));
+        Assert.True(Shown("ShareButton"));
     }
 
     // The granted permission is kept; each share, in the same visit or after reopening the model, shares once.

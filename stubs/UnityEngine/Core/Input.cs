@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Input, Touch, TouchPhase and KeyCode (engine not available here).
+// Stand-in for Unity's UnityEngine.Input, Touch, TouchPhase, KeyCode and Event (engine not available here).
 // The host sets held states (EngineHost.SetTouches/SetKey); each frame derives the
 // Down/Up flags and the touch phases and deltas. As on a phone, touches also drive the mouse and "Fire1".
 using System;
@@ -9,6 +9,15 @@ namespace UnityEngine
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
 
     public enum KeyCode { None = 0, Escape = 27, K = 107 }
+
+    // The GUI event of an OnGUI call: OnGUI is sent once a frame here, as that frame's repaint.
+    public enum EventType { Repaint = 7 }
+
+    public sealed class Event
+    {
+        public static Event current { get; } = new Event();
+        public EventType type => EventType.Repaint;
+    }
 
     public struct Touch
     {
