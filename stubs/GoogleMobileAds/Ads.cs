@@ -1,5 +1,5 @@
 // Stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api): ads that always fill, unless a test
-// sets AdsStandIn.FailLoads. Loads are answered on the next frame; shows at once.
+// sets AdsStandIn.FailLoads. Loads are answered on the next frame, to the listeners the ad has then; shows at once.
 using System;
 using System.Collections.Generic;
 using GoogleMobileAds.Api.Mediation;
@@ -31,7 +31,7 @@ namespace GoogleMobileAds.Api
 		}
 
 		/// <summary>Answers a load on the next frame, as the SDK answers later than the call.</summary>
-		internal static void RaiseLoad(object ad, bool filled, EventHandler<EventArgs> loaded, EventHandler<AdFailedToLoadEventArgs> failed)
+		internal static void RaiseLoad(object ad, bool filled, Func<EventHandler<EventArgs>> loaded, Func<EventHandler<AdFailedToLoadEventArgs>> failed)
 		{
 			if (LeaveLoadsUnanswered)
 			{
@@ -42,11 +42,11 @@ namespace GoogleMobileAds.Api
 			{
 				if (filled)
 				{
-					if (loaded != null) loaded(ad, EventArgs.Empty);
+					if (loaded() != null) loaded()(ad, EventArgs.Empty);
 				}
-				else if (failed != null)
+				else if (failed() != null)
 				{
-					failed(ad, new AdFailedToLoadEventArgs { Message = "No fill (stand-in)" });
+					failed()(ad, new AdFailedToLoadEventArgs { Message = "No fill (stand-in)" });
 				}
 			});
 		}
@@ -120,7 +120,7 @@ namespace GoogleMobileAds.Api
 			if (!_destroyed)
 			{
 				_loaded = AdsStandIn.Fills("interstitial", _adUnitId);
-				AdsStandIn.RaiseLoad(this, _loaded, OnAdLoaded, OnAdFailedToLoad);
+				AdsStandIn.RaiseLoad(this, _loaded, () => OnAdLoaded, () => OnAdFailedToLoad);
 			}
 		}
 
@@ -176,7 +176,7 @@ namespace GoogleMobileAds.Api
 		{
 			_adUnitId = adUnitId;
 			_loaded = AdsStandIn.Fills("rewarded", adUnitId);
-			AdsStandIn.RaiseLoad(this, _loaded, OnAdLoaded, OnAdFailedToLoad);
+			AdsStandIn.RaiseLoad(this, _loaded, () => OnAdLoaded, () => OnAdFailedToLoad);
 		}
 
 		/// <summary>Plays the video to the end: started, rewarded, closed; nothing unless loaded.</summary>
@@ -209,7 +209,7 @@ namespace GoogleMobileAds.Api
 
 		public void LoadAd(AdRequest request)
 		{
-			AdsStandIn.RaiseLoad(this, AdsStandIn.Fills("banner", _adUnitId), OnAdLoaded, OnAdFailedToLoad);
+			AdsStandIn.RaiseLoad(this, AdsStandIn.Fills("banner", _adUnitId), () => OnAdLoaded, () => OnAdFailedToLoad);
 		}
 
 		public void Show()
