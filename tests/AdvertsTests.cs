@@ -118,6 +118,23 @@ public class AdvertsTests
         Assert.Empty(Failures);
     }
 
+    // A show made while a preload runs is answered once by that preload: played, or failed.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Rewarded_ShownWhilePreloading_IsAnsweredOnce(bool failLoads)
+    {
+        var ads = NewAdverts(failLoads);
+        var calls = new List<string>();
+        ads.PreloadRewarded(REWARD);
+        ads.ShowRewarded(REWARD, () => calls.Add("complete"), () => calls.Add("closed"), () => calls.Add("failed"), () => calls.Add("loaded"));
+        EngineHost.Run(61f);
+
+        Assert.Equal(failLoads ? new[] { "failed" } : new[] { "loaded", "complete", "closed" }, calls);
+        Assert.Equal(failLoads ? 0 : 1, Count("rewarded " + REWARD + " shown and rewarded"));
+        Assert.Equal(failLoads ? 1 : 0, Failures.Count);
+    }
+
     // Offline or unfilled, a rewarded show fails once and does not block the next show, whose timeout
     // is cancelled once it opens.
     [Theory]

@@ -594,8 +594,8 @@ namespace Galnovia.Ads
 
 			_adDisplayed = true;
 
-			// _adDisplayed is set before this return, so OnRewardedPreloadingFinished can show the
-			// ad as soon as the running preload completes.
+			// _adDisplayed is set before this return, so OnRewardedLoaded can show the ad as soon as
+			// the running preload completes.
 			if (_isRewardedPreloading) {
 				DDebug.Log("Show rewarded ad - already preloading", DEBUG_LOG_TAG);
 
@@ -813,10 +813,10 @@ namespace Galnovia.Ads
 		private void OnRewardedPreloadingFinished(object sender, EventArgs args)
 		{
 			DDebug.Log("Rewarded preloading finished", DEBUG_LOG_TAG);
+			// ShowRewarded added OnRewardedLoaded to this same ad, so that handler plays it.
 			if (_displayAdAfterPreloading) {
 				DDebug.Log("Play after preloading", DEBUG_LOG_TAG);
 				_displayAdAfterPreloading = false;
-				OnRewardedLoaded(sender, args);
 			} else {
 				if (OnRewardedLoadedEvent != null) {
 					OnRewardedLoadedEvent();
@@ -876,10 +876,10 @@ namespace Galnovia.Ads
 
 		private void OnRewardedPreloadingFailed(object sender, AdFailedToLoadEventArgs args)
 		{
-			// If a show is waiting on this preload, it is handled as a normal show failure.
-			// Otherwise only the preload state is reset and listeners are notified.
+			// If a show is waiting on this preload, OnRewardedFailed, which ShowRewarded added to this
+			// same ad, handles it as a normal show failure. Otherwise only the preload state is reset
+			// and listeners are notified.
 			if (_displayAdAfterPreloading) {
-				OnRewardedFailed(sender, args);
 				_displayAdAfterPreloading = false;
 			} else {
 				_isRewardedPreloading = false;
