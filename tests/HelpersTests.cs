@@ -93,6 +93,18 @@ public class HelpersTests
         Assert.Equal(1, made.inits);
     }
 
+    // A second instance that awakes while one exists (a reloaded scene's copy) initializes itself, not the first.
+    [Fact]
+    public void MonoSingleton_SecondInstance_InitializesItself()
+    {
+        Fresh.World();
+        var first = new GameObject("first").AddComponent<ProbeSingleton>();
+        var second = new GameObject("second").AddComponent<ProbeSingleton>();
+
+        Assert.Equal((1, 1), (first.inits, second.inits));
+        Assert.Same(first, ProbeSingleton.instance);
+    }
+
     [Fact]
     public void MonoSingleton_AfterOnDestroy_CreatesNothing_UntilANewInstanceAwakes()
     {

@@ -72,12 +72,12 @@ namespace Galnovia.Helpers
             // type
             if (self == null)
             {
-                // Only the first Awake claims self. A later duplicate calls Init on the existing
-                // instance, not on itself.
+                // Only the first Awake claims self. A later duplicate leaves it and initializes
+                // itself, not the existing instance.
                 self = this as T;
             }
 
-            self.Init ();
+            Init ();
         }
 
         /// <summary>
