@@ -122,8 +122,9 @@ namespace Galnovia.Helpers
         /// </summary>
         public virtual void OnDestroy ()
         {
-            // This runs for any instance of T, including one that never became self, and clears
-            // self either way.
+            // A duplicate that never became self leaves the live instance registered.
+            if (self != null && self != this)
+                return;
             self = null;
             // Important for none-destruction by auto object creator
             MonoSingleton<T>.destroyed = true;
