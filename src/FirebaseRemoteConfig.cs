@@ -185,10 +185,11 @@ public class FirebaseRemoteConfig : MonoBehaviour {
     void FetchData()
     {
         // The continuation runs after the task ends, even when it faults or is cancelled, so
-        // loading is reported either way. It may run off the main thread.
+        // loading is reported either way. It may run off the main thread, so FinishFetch is
+        // queued to the main thread.
         Task fetchTask = Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(
             (ante) => {
-                FinishFetch();
+                Loom.QueueOnMainThread(FinishFetch);
             });
     }
 

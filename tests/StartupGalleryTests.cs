@@ -32,6 +32,17 @@ public class StartupGalleryTests
         Assert.True(Logged("Firebase: LogEvent AppStart") && Logged("Answers: LogCustom AppStart"));
     }
 
+    // The fetch's end is handled on the main thread, where Unity's calls (PlayerPrefs, listeners) belong.
+    [Fact]
+    public void RemoteConfig_FetchIsFinishedOnTheMainThread()
+    {
+        string dir = Fresh.World();
+        int thread = 0;
+        FirebaseRemoteConfig.OnConfigActivatedImmadiately += () => thread = System.Environment.CurrentManagedThreadId;
+        Program.Start(dir);
+        Assert.Equal(System.Environment.CurrentManagedThreadId, thread);
+    }
+
     // A fetch that ends before the app has loaded is used at once; one that ends later waits for the next launch,
     // which activates it before its own fetch.
     [Fact]
@@ -43,12 +54,13 @@ public class StartupGalleryTests
             Assert.Equal("3", Config(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT));
 
             File.WriteAllText(RemoteConfigStandIn.FilePath, "{\"bucket_use_count\":7}");
-            // The fetch ends on a pool thread, which flags the values, reports to the splash and then logs the
-            // properties: a report still to come would count towards the next launch's splash, so the test waits.
+            // The fetch ends on a pool thread and is finished in a later frame, which flags the values, reports to
+            // the splash and then logs the properties: a report still to come would count towards the next launch's
+            // splash, so the test runs frames until then.
             bool logged = false;
             Application.logMessageReceived += (message, stack, type) => logged |= message.Contains(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT + ": ");
             Object.FindObjectOfType<FirebaseRemoteConfig>().Initialize();
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => logged, 3000));
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => { EngineHost.Step(Scenes.FrameTime); return logged; }, 3000));
             Assert.Equal("3", Config(RemoteConfigVariables.PROPERTY_BUCKET_USE_COUNT));
             Assert.Equal(1, PlayerPrefs.GetInt("ActivateRemoteConfig"));
 
