@@ -97,11 +97,12 @@ public class PurchaseController : MonoBehaviour, ICoroutable
 
 	public void RequestAvailableProducts()
 	{
-		// Once initialization has failed, requests are refused until a later attempt succeeds and
-		// clears the flag.
+		// Once initialization has failed, each request is refused and starts a new attempt; one that
+		// succeeds clears the flag.
 		if (_initializationFailed)
 		{
 			DDebug.LogError("IAPs failed to initialize.", Log.Tag.IAP);
+			InitializeIAPsManager();
 			if (OnAvailableProductsFailedEvt != null) OnAvailableProductsFailedEvt(Error.IAPS_NOT_AVAILABLE);
 			return;
 		}
@@ -125,6 +126,7 @@ public class PurchaseController : MonoBehaviour, ICoroutable
 		if (_initializationFailed)
 		{
 			DDebug.LogError("IAPs failed to initialize.", Log.Tag.IAP);
+			InitializeIAPsManager();
 			if (OnPurchaseFailedEvt != null) OnPurchaseFailedEvt(Error.IAPS_NOT_AVAILABLE, productInfo != null ? productInfo.productID : null, new IAPTransactionData(transactionSource, transactionReason));
 			return;
 		}
@@ -174,6 +176,7 @@ public class PurchaseController : MonoBehaviour, ICoroutable
 		if (_initializationFailed)
 		{
 			DDebug.LogError("IAPs failed to initialize. Cant restore products", Log.Tag.IAP);
+			InitializeIAPsManager();
 			if (OnRestoreFailedEvt != null) OnRestoreFailedEvt(Error.IAPS_NOT_AVAILABLE);
 			return;
 		}

@@ -240,6 +240,30 @@ public class IAPsManagerTests
         return (PurchaseEventArgs)Make(typeof(PurchaseEventArgs), product);
     }
 
+    // As the splash does, but the store cannot start (nothing on sale yet): the controller's next request starts it
+    // again, and then it sells.
+    [Fact]
+    public void Controller_FailedStart_IsRetriedByTheNextRequest()
+    {
+        Fresh.World();
+        NewManager<IAPsManager>(() => null);
+        var go = new GameObject("Purchases");
+        go.SetActive(false);
+        var controller = go.AddComponent<PurchaseController>();
+        var sub = new PurchaseProduct();
+        sub.SetProduct(SUB, SUB, "Sub", false);
+        EngineHost.SetField(controller, "_Products", new List<PurchaseProduct>());
+        EngineHost.SetField(controller, "_Subscriptions", new List<PurchaseProduct> { sub });
+        go.SetActive(true);
+        EngineHost.Step(1 / 30f);
+        Assert.False(controller.IsInitialized());
+
+        StandInStore.SetPrice(SUB, "$1.99");
+        controller.RequestAvailableProducts();
+        EngineHost.Step(1 / 30f);
+        Assert.True(controller.IsInitialized());
+    }
+
     // The editor store: succeeds after its delays with numbered fake prices, one purchase at a time.
     [Fact]
     public void Editor_SimulatedStore_InitializesListsAndSellsAfterDelays()
