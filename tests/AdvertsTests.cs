@@ -79,6 +79,24 @@ public class AdvertsTests
         Assert.Equal(streak + 4, Count("interstitial " + INTER + " failed to load"));
     }
 
+    // A failed load of one unit leaves another unit's current ad alone: here a loaded one that a show named while
+    // a video was loading.
+    [Fact]
+    public void Interstitial_FailedLoadOfAnotherUnit_KeepsTheCurrentAd()
+    {
+        var ads = NewAdverts();
+        ads.IsInterstitialAvailable("other-unit");
+        Frames();
+        AdsStandIn.FailLoads = true;
+        ads.IsInterstitialAvailable(INTER);
+        ads.ShowRewarded(REWARD, null, null, null, null);
+        ads.ShowInterstitial("other-unit", null, () => { }, null);
+        Frames(1);
+        AdsStandIn.FailLoads = false;
+
+        Assert.True(ads.IsInterstitialAvailable("other-unit"));
+    }
+
     // Showing an ad that cannot load reports the failure on the main thread and shows nothing.
     [Fact]
     public void Interstitial_ShowUnloadable_CallsOnFailedOnce()

@@ -380,12 +380,16 @@ namespace Galnovia.Ads
 
 		/// <summary>
 		/// The ID is read before NullInterstitial runs. That call removes the ad from the cache,
-		/// and afterwards GetIDOf would return an empty string.
+		/// and afterwards GetIDOf would return an empty string. NullInterstitial acts on the current
+		/// ad, so it runs only when the failed ad is that one; any other failed ad is loaded again
+		/// as it is and keeps its failure count.
 		/// </summary>
 		private void PreloadFreshInterstitial(InterstitialAd interstitial)
 		{
 			string adID = _cachedInterstitials.GetIDOf(interstitial);
-			NullInterstitial();
+			if (interstitial == _interstitialAd) {
+				NullInterstitial();
+			}
 
 			LoadInterstitial(adID);
 		}
