@@ -113,9 +113,9 @@ namespace Galnovia.Helpers
         /// </summary>
         public static void LogException(Exception exception)
         {
-            // Only the message is carried over. The original exception's type, stack trace and
-            // inner exception are not passed to Unity.
-            exception = new Exception(exception.Message + " Build(" + GetBuildDate() + ")");
+            // The original exception is kept as the inner exception, so Unity still reports its
+            // type, stack trace and own inner exceptions.
+            exception = new Exception(exception.Message + " Build(" + GetBuildDate() + ")", exception);
             Debug.LogException(exception);
         }
 
