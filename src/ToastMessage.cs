@@ -14,10 +14,14 @@ public static class ToastMessage
             UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
-            AndroidJavaClass Toast = new AndroidJavaClass("android.widget.Toast");
-            AndroidJavaObject javaString = new AndroidJavaObject("java.lang.String", message);
-            AndroidJavaObject toast = Toast.CallStatic<AndroidJavaObject>("makeText", context, javaString, Toast.GetStatic<int>("LENGTH_SHORT"));
-            toast.Call("show");
+            // A toast needs a looper, so it is made and shown on the activity's UI thread.
+            currentActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
+            {
+                AndroidJavaClass Toast = new AndroidJavaClass("android.widget.Toast");
+                AndroidJavaObject javaString = new AndroidJavaObject("java.lang.String", message);
+                AndroidJavaObject toast = Toast.CallStatic<AndroidJavaObject>("makeText", context, javaString, Toast.GetStatic<int>("LENGTH_SHORT"));
+                toast.Call("show");
+            }));
         }
 #endif
     }

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.AndroidJavaObject and AndroidJavaClass (engine not available here):
 // a device stand-in that answers the few calls the game makes (current activity, application context,
-// Toast.makeText(...).show(), moveTaskToBack) and prints one log line for each action.
+// runOnUiThread, which runs the runnable at once, Toast.makeText(...).show(), moveTaskToBack) and prints one
+// log line for each action.
 using System;
 
 namespace UnityEngine
@@ -35,6 +36,9 @@ namespace UnityEngine
                     return new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
                 case "com.unity3d.player.UnityPlayerActivity.getApplicationContext":
                     return new AndroidJavaObject("android.app.Application");
+                case "com.unity3d.player.UnityPlayerActivity.runOnUiThread":
+                    ((AndroidJavaRunnable)args[0])();
+                    return null;
                 case "android.widget.Toast.LENGTH_SHORT":
                     return 0;
                 case "android.widget.Toast.LENGTH_LONG":
@@ -58,6 +62,8 @@ namespace UnityEngine
             public string Text { get; }
         }
     }
+
+    public delegate void AndroidJavaRunnable();
 
     public class AndroidJavaClass : AndroidJavaObject
     {
