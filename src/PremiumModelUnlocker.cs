@@ -68,6 +68,13 @@ public class PremiumModelUnlocker : MonoBehaviour
 		_started = true;
 	}
 
+	// The static events would otherwise keep calling into this destroyed object.
+	private void OnDestroy()
+	{
+		VoxelPainterIAPs.OnSubscriptionBoughtEvt -= OnSubscriptionBought;
+		VoxelPaintingImage.OnPremiumModelUnlockedEvent -= OnPremiumModelUnlockedByRewarded;
+	}
+
 	private void OnApplicationPause(bool pause)
 	{
 		// Resuming after midnight replaces the banner; the old one is removed first so two do not
