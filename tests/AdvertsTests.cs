@@ -79,6 +79,24 @@ public class AdvertsTests
         Assert.Equal(streak + 4, Count("interstitial " + INTER + " failed to load"));
     }
 
+    // A failed load of one unit leaves another unit's current ad alone: here a loaded one that a show named while
+    // a video was loading.
+    [Fact]
+    public void Interstitial_FailedLoadOfAnotherUnit_KeepsTheCurrentAd()
+    {
+        var ads = NewAdverts();
+        ads.IsInterstitialAvailable("other-unit");
+        Frames();
+        AdsStandIn.FailLoads = true;
+        ads.IsInterstitialAvailable(INTER);
+        ads.ShowRewarded(REWARD, null, null, null, null);
+        ads.ShowInterstitial("other-unit", null, () => { }, null);
+        Frames(1);
+        AdsStandIn.FailLoads = false;
+
+        Assert.True(ads.IsInterstitialAvailable("other-unit"));
+    }
+
     // Showing an ad that cannot load reports the failure on the main thread and shows nothing.
     [Fact]
     public void Interstitial_ShowUnloadable_CallsOnFailedOnce()
@@ -116,6 +134,23 @@ public class AdvertsTests
         Assert.Equal(1, Count("rewarded " + REWARD + " shown and rewarded"));
         Assert.Equal(2, Count("rewarded " + REWARD + " loaded"));
         Assert.Empty(Failures);
+    }
+
+    // A show made while a preload runs is answered once by that preload: played, or failed.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Rewarded_ShownWhilePreloading_IsAnsweredOnce(bool failLoads)
+    {
+        var ads = NewAdverts(failLoads);
+        var calls = new List<string>();
+        ads.PreloadRewarded(REWARD);
+        ads.ShowRewarded(REWARD, () => calls.Add("complete"), () => calls.Add("closed"), () => calls.Add("failed"), () => calls.Add("loaded"));
+        EngineHost.Run(61f);
+
+        Assert.Equal(failLoads ? new[] { "failed" } : new[] { "loaded", "complete", "closed" }, calls);
+        Assert.Equal(failLoads ? 0 : 1, Count("rewarded " + REWARD + " shown and rewarded"));
+        Assert.Equal(failLoads ? 1 : 0, Failures.Count);
     }
 
     // Offline or unfilled, a rewarded show fails once and does not block the next show, whose timeout

@@ -380,12 +380,16 @@ namespace Galnovia.Ads
 
 		/// <summary>
 		/// The ID is read before NullInterstitial runs. That call removes the ad from the cache,
-		/// and afterwards GetIDOf would return an empty string.
+		/// and afterwards GetIDOf would return an empty string. NullInterstitial acts on the current
+		/// ad, so it runs only when the failed ad is that one; any other failed ad is loaded again
+		/// as it is and keeps its failure count.
 		/// </summary>
 		private void PreloadFreshInterstitial(InterstitialAd interstitial)
 		{
 			string adID = _cachedInterstitials.GetIDOf(interstitial);
-			NullInterstitial();
+			if (interstitial == _interstitialAd) {
+				NullInterstitial();
+			}
 
 			LoadInterstitial(adID);
 		}
@@ -594,8 +598,8 @@ namespace Galnovia.Ads
 
 			_adDisplayed = true;
 
-			// _adDisplayed is set before this return, so OnRewardedPreloadingFinished can show the
-			// ad as soon as the running preload completes.
+			// _adDisplayed is set before this return, so OnRewardedLoaded can show the ad as soon as
+			// the running preload completes.
 			if (_isRewardedPreloading) {
 				DDebug.Log("Show rewarded ad - already preloading", DEBUG_LOG_TAG);
 
@@ -813,10 +817,10 @@ namespace Galnovia.Ads
 		private void OnRewardedPreloadingFinished(object sender, EventArgs args)
 		{
 			DDebug.Log("Rewarded preloading finished", DEBUG_LOG_TAG);
+			// ShowRewarded added OnRewardedLoaded to this same ad, so that handler plays it.
 			if (_displayAdAfterPreloading) {
 				DDebug.Log("Play after preloading", DEBUG_LOG_TAG);
 				_displayAdAfterPreloading = false;
-				OnRewardedLoaded(sender, args);
 			} else {
 				if (OnRewardedLoadedEvent != null) {
 					OnRewardedLoadedEvent();
@@ -876,10 +880,10 @@ namespace Galnovia.Ads
 
 		private void OnRewardedPreloadingFailed(object sender, AdFailedToLoadEventArgs args)
 		{
-			// If a show is waiting on this preload, it is handled as a normal show failure.
-			// Otherwise only the preload state is reset and listeners are notified.
+			// If a show is waiting on this preload, OnRewardedFailed, which ShowRewarded added to this
+			// same ad, handles it as a normal show failure. Otherwise only the preload state is reset
+			// and listeners are notified.
 			if (_displayAdAfterPreloading) {
-				OnRewardedFailed(sender, args);
 				_displayAdAfterPreloading = false;
 			} else {
 				_isRewardedPreloading = false;

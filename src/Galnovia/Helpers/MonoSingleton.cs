@@ -72,12 +72,12 @@ namespace Galnovia.Helpers
             // type
             if (self == null)
             {
-                // Only the first Awake claims self. A later duplicate calls Init on the existing
-                // instance, not on itself.
+                // Only the first Awake claims self. A later duplicate leaves it and initializes
+                // itself, not the existing instance.
                 self = this as T;
             }
 
-            self.Init ();
+            Init ();
         }
 
         /// <summary>
@@ -122,8 +122,9 @@ namespace Galnovia.Helpers
         /// </summary>
         public virtual void OnDestroy ()
         {
-            // This runs for any instance of T, including one that never became self, and clears
-            // self either way.
+            // A duplicate that never became self leaves the live instance registered.
+            if (self != null && self != this)
+                return;
             self = null;
             // Important for none-destruction by auto object creator
             MonoSingleton<T>.destroyed = true;
