@@ -40,14 +40,8 @@ namespace GoogleMobileAds.Api
 			Loom.Initialize();
 			Loom.QueueOnMainThread(() =>
 			{
-				if (filled)
-				{
-					if (loaded() != null) loaded()(ad, EventArgs.Empty);
-				}
-				else if (failed() != null)
-				{
-					failed()(ad, new AdFailedToLoadEventArgs { Message = "No fill (stand-in)" });
-				}
+				if (filled) loaded()?.Invoke(ad, EventArgs.Empty);
+				else failed()?.Invoke(ad, new AdFailedToLoadEventArgs { Message = "No fill (stand-in)" });
 			});
 		}
 	}
