@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static UnlockingTests;
 
-// Jobs 15 and 17: interstitials on the remote-config timer, rewarded ads, the banner; popups and the back key.
+// Interstitials on the remote-config timer, rewarded ads, the banner; popups and the back key.
 public class AdsPopupsBackTests
 {
     static int Interstitials => StandInLog.Entries.Count(e => e == "Ads: interstitial " + AdIds.ID_INTERSTITIAL_AD + " shown");
@@ -22,9 +22,9 @@ public class AdsPopupsBackTests
         Program.Tap(Program.VoxelOnScreen(0, 2, 0));
     }
 
-    // Job 15: 30 s of painting after the first stroke, the next stroke gets an interstitial; then every 120 s.
+    // 30 s of painting after the first stroke, the next stroke gets an interstitial; then every 120 s.
     [Fact]
-    public void Job15_InterstitialOnAStrokeAfterTheStartTime_ThenAfterEachInterval()
+    public void InterstitialOnAStrokeAfterTheStartTime_ThenAfterEachInterval()
     {
         Fresh.Game();
         StartPainting();
@@ -124,9 +124,9 @@ public class AdsPopupsBackTests
         Assert.Equal(Played("Bucket").Concat(Played("Calendar")), seen);
     }
 
-    // Job 17: back closes the popups one by one, newest first, then asks to exit; the prompt ignores back.
+    // Back closes the popups one by one, newest first, then asks to exit; the prompt ignores back.
     [Fact]
-    public void Job17_BackClosesPopupsNewestFirst_ThenAsksToExit()
+    public void BackClosesPopupsNewestFirst_ThenAsksToExit()
     {
         Fresh.Game();
         Program.Click("CalendarButton");

@@ -5,7 +5,7 @@ using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
 
-// Job 21: Adverts (interstitial cache and retries, timeouts, rewarded preload and show, banner).
+// Adverts (interstitial cache and retries, timeouts, rewarded preload and show, banner).
 public class AdvertsTests
 {
     const string INTER = "inter-unit", REWARD = "reward-unit", BANNER = "YOUR_BANNER_AD_UNIT_ID";

@@ -4,7 +4,7 @@ using LitJson;
 using UnityEngine;
 using Xunit;
 
-// Job 22: Batch helpers (JsonDataExtensions, Logger, the discontinued Interstitial).
+// Batch helpers (JsonDataExtensions, Logger, the discontinued Interstitial).
 public class BatchTests
 {
     const string JSON = "{\"s\":\"text\",\"i\":42,\"big\":5000000000,\"d\":1.5,\"b\":true,\"sb\":\"true\",\"arr\":[1],\"nul\":null}";

@@ -5,7 +5,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5 (bucket fill), 7 (completion), 8 (reset) and 10 (camera), played on the Cat: rows top first "rrb",
+// Bucket fill, completion, reset and camera, played on the Cat: rows top first "rrb",
 // "rbb", "yyb"; palette 0=r 1=b 2=y.
 public class BucketCompletionCameraTests
 {
@@ -34,7 +34,7 @@ public class BucketCompletionCameraTests
         Program.Wait(0.5f);
     }
 
-    // Job 5: the bucket fills the touched blue region (4 voxels) for one of the free player's fills, as many as
+    // The bucket fills the touched blue region (4 voxels) for one of the free player's fills, as many as
     // the remote config's bucket_use_count.
     [Fact]
     public void BucketFillsTheTouchedRegionForOneFill()
@@ -165,7 +165,7 @@ public class BucketCompletionCameraTests
         Assert.False(Active("OutOfColorsPopup"));
     }
 
-    // Job 7: the last voxel reveals the model, fades the background to its colour, sets off fireworks, shows
+    // The last voxel reveals the model, fades the background to its colour, sets off fireworks, shows
     // the share section, and then a drag rotates the model.
     [Fact]
     public void FinishingCelebratesAndLetsTheModelRotate()
@@ -237,7 +237,7 @@ public class BucketCompletionCameraTests
         Assert.Contains("Cat", SaveLoadManager.GetAllFinishedMaps());
     }
 
-    // Job 8: reset clears the saved history and the started entry and greys the model.
+    // Reset clears the saved history and the started entry and greys the model.
     [Fact]
     public void ResetClearsTheHistoryAndStartsAgain()
     {
@@ -283,7 +283,7 @@ public class BucketCompletionCameraTests
         Assert.Equal(1, ReplayManager.MoveCount);
     }
 
-    // Job 10: a tap zooms in from the whole model, a fast drag pans, a pinch zooms, a pause saves and
+    // A tap zooms in from the whole model, a fast drag pans, a pinch zooms, a pause saves and
     // restores the view, and the eraser takes the camera back to the start.
     [Fact]
     public void CameraPansZoomsRestoresAndResets()

@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Job 26: CalendarPeriod / CalendarScriptable dates and CalendarTheme.Merge.
+// CalendarPeriod / CalendarScriptable dates and CalendarTheme.Merge.
 public class CalendarTests
 {
     static CalendarPeriod Period(DateTime begin, params string[] scenes) => Period(begin, begin.AddYears(1), scenes);

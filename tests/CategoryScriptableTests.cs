@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 18: CategoryScriptable operations.
+// CategoryScriptable operations.
 public class CategoryScriptableTests
 {
     static VoxelImageScriptable Img(string name, bool buyable = true, bool isNew = false, bool hidden = false)

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 29: small components, one test each.
+// Small components, one test each.
 public class ComponentsTests
 {
     // A GameObject that stays asleep until activated, so fields can be set before Awake/OnEnable.

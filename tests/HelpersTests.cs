@@ -4,7 +4,7 @@ using Galnovia.Helpers;
 using UnityEngine;
 using Xunit;
 
-// Jobs 24 (DDebug tag filtering, MonoSingleton instance provision) and 25 (TimedAction countdown).
+// DDebug tag filtering, MonoSingleton instance provision and the TimedAction countdown.
 public class HelpersTests
 {
     public class ProbeSingleton : MonoSingleton<ProbeSingleton>

@@ -8,7 +8,7 @@ public class PaintingTests
     static Color32 At(int x, int y) => VoxelColorController.Instance.ObjectVolume.GetVoxelAtArrayPosition(x, y, 0).Value.Color;
     static bool Grey(Color32 c) => c.r == c.g && c.g == c.b;
 
-    // Job 4: the Cat's palette is r, b, y; red voxels are (0,2), (1,2) and (0,1), (1,1) is blue.
+    // The Cat's palette is r, b, y; red voxels are (0,2), (1,2) and (0,1), (1,1) is blue.
     [Fact]
     public void TapsPaintOnlyVoxelsOfThePickedColourUntilItIsDone()
     {

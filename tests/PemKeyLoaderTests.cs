@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using PublicKeyConvert;
 using Xunit;
 
-// Job 23: PEMKeyLoader reads an RSA public key from DER SubjectPublicKeyInfo bytes or base64.
+// PEMKeyLoader reads an RSA public key from DER SubjectPublicKeyInfo bytes or base64.
 public class PemKeyLoaderTests
 {
     static void AssertSameKey(RSA expected, RSA actual)

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-// Job 19: PurchaseProduct prices and IAPsManagerEditor's simulated store.
+// PurchaseProduct prices and IAPsManagerEditor's simulated store.
 public class PurchaseProductTests
 {
     [Theory]

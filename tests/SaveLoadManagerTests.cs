@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 27: SaveLoadManager files (history round trips, started/finished lists, screenshots).
+// SaveLoadManager files (history round trips, started/finished lists, screenshots).
 public class SaveLoadManagerTests
 {
     [Fact]

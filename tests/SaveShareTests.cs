@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 6 (save and resume) and 9 (share), and the rules they rest on. The Cat's rows, top first: "rrb", "rbb", "yyb".
+// Save and resume, share, and the rules they rest on. The Cat's rows, top first: "rrb", "rbb", "yyb".
 public class SaveShareTests
 {
     const string Map = "Cat";
@@ -54,10 +54,10 @@ public class SaveShareTests
         Launch(data);
     }
 
-    // Job 6: paint, pause, quit; the next launch lists the Cat as started, its tile shows the saved screenshot and
+    // Paint, pause, quit; the next launch lists the Cat as started, its tile shows the saved screenshot and
     // opening it replays the two moves.
     [Fact]
-    public void Job6_ProgressSavedOnPause_IsReplayedAtTheNextLaunch()
+    public void ProgressSavedOnPause_IsReplayedAtTheNextLaunch()
     {
         Launch();
         Fresh.Open(Scenes.Cat);
@@ -75,9 +75,9 @@ public class SaveShareTests
         Assert.True(Grey(At(0, 1)));
     }
 
-    // Job 9: the finished Cat's share asks for storage, records the replay and shares the recording.
+    // The finished Cat's share asks for storage, records the replay and shares the recording.
     [Fact]
-    public void Job9_Share_AsksForStorage_RecordsTheReplay_SharesTheFile()
+    public void Share_AsksForStorage_RecordsTheReplay_SharesTheFile()
     {
         Launch();
         Fresh.Open(Scenes.Cat);

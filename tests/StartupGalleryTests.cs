@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 1 (start-up) and 2 (gallery).
+// Start-up and the gallery.
 public class StartupGalleryTests
 {
     static bool Logged(string entry) => StandInLog.Entries.Contains(entry);
@@ -18,7 +18,7 @@ public class StartupGalleryTests
 
     static bool Badge(VoxelPaintingImage tile, string name) => tile.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject.activeSelf;
 
-    // Job 1: the splash starts Firebase (defaults in place), the store and analytics, then opens the menu.
+    // The splash starts Firebase (defaults in place), the store and analytics, then opens the menu.
     [Fact]
     public void Splash_StartsServicesThenOpensTheMenu()
     {
@@ -71,7 +71,7 @@ public class StartupGalleryTests
         finally { RemoteConfigStandIn.FilePath = null; }
     }
 
-    // Job 2: the default layout is one plain list of every model; tiles show the preview and badge paid and ad models.
+    // The default layout is one plain list of every model; tiles show the preview and badge paid and ad models.
     [Fact]
     public void Gallery_PlainListOfTilesWithPreviewsAndBadges()
     {

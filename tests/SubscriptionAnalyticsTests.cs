@@ -8,7 +8,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 11 (subscription) and 16 (analytics).
+// The subscription and analytics.
 public class SubscriptionAnalyticsTests
 {
     static bool Logged(string entry) => StandInLog.Entries.Contains(entry);
@@ -17,7 +17,7 @@ public class SubscriptionAnalyticsTests
     static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
     static VoxelPainterIAPs.SubscriptionState State => VoxelPainterIAPs.GetSubscriptionState();
 
-    // Job 11: the shop opens in its default look; buying goes to the store, which declines; the terms show the price.
+    // The shop opens in its default look; buying goes to the store, which declines; the terms show the price.
     [Fact]
     public void Shop_BuyingIsDeclinedByTheStore()
     {
@@ -112,7 +112,7 @@ public class SubscriptionAnalyticsTests
         Assert.True(Logged("Answers: LogCustom RestoreFail_NotDefined"));
     }
 
-    // Job 16: opening and painting a model reports the view to each service and counts the model once as started.
+    // Opening and painting a model reports the view to each service and counts the model once as started.
     [Fact]
     public void Analytics_ModelViewAndStartedCountReachEachService()
     {

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Jobs 3, 12, 13, 14: opening models from tiles, the daily premium model, the calendar, the ad-unlockable model.
+// Opening models from tiles, the daily premium model, the calendar, the ad-unlockable model.
 public class UnlockingTests
 {
     internal static string TextOf(string name) =>
@@ -37,9 +37,9 @@ public class UnlockingTests
         ObscuredPrefs.Save();
     }
 
-    // Job 3: free opens; the paid model that is not today's ends in the shop; today's offers a rewarded ad.
+    // Free opens; the paid model that is not today's ends in the shop; today's offers a rewarded ad.
     [Fact]
-    public void Job3_FreeOpens_PaidGoesToTheShop_TodaysModelOpensAfterAnAd()
+    public void FreeOpens_PaidGoesToTheShop_TodaysModelOpensAfterAnAd()
     {
         Fresh.Game();
         Fresh.Open(Scenes.Cat);
@@ -107,9 +107,9 @@ public class UnlockingTests
         Assert.True(UnlockableController.IsThisModelUnlocked("Day5"));
     }
 
-    // Job 12: today's model is on the carousel banner; its ad unlocks it, and it stays unlocked at the next launch.
+    // Today's model is on the carousel banner; its ad unlocks it, and it stays unlocked at the next launch.
     [Fact]
-    public void Job12_BannerOffersTodaysModel_ItsAdUnlocksItForGood()
+    public void BannerOffersTodaysModel_ItsAdUnlocksItForGood()
     {
         Fresh.Game();
         VoxelImageScriptable daily = Daily;
@@ -154,9 +154,9 @@ public class UnlockingTests
         Assert.False(Shown("BannerButton"));
     }
 
-    // Job 13: the Advent calendar began two days ago: two missed days, today, two to come; a video unlocks today's.
+    // The Advent calendar began two days ago: two missed days, today, two to come; a video unlocks today's.
     [Fact]
-    public void Job13_CalendarShowsItsDays_AVideoUnlocksTodaysPictureWhichThenOpens()
+    public void CalendarShowsItsDays_AVideoUnlocksTodaysPictureWhichThenOpens()
     {
         Fresh.Game();
         Program.Click("CalendarButton");
@@ -211,9 +211,9 @@ public class UnlockingTests
         Assert.Null(calendars.GetFirstUnlockableCalendar());
     }
 
-    // Job 14: the locked Fox shows its popup a second after it opens; the ad unlocks it, kept at the next launch.
+    // The locked Fox shows its popup a second after it opens; the ad unlocks it, kept at the next launch.
     [Fact]
-    public void Job14_LockedAdModelShowsThePopupAfterASecond_TheAdUnlocksItForGood()
+    public void LockedAdModelShowsThePopupAfterASecond_TheAdUnlocksItForGood()
     {
         Fresh.Game();
         Program.Click("Fox");

@@ -4,7 +4,7 @@ using PicaVoxel;
 using UnityEngine;
 using Xunit;
 
-// Job 28: ColorExt, DateTimeExtensions.InRange, ColoredPixels, PicaVoxel.Voxel bytes,
+// ColorExt, DateTimeExtensions.InRange, ColoredPixels, PicaVoxel.Voxel bytes,
 // VoxelObjectParameters gray mapping.
 public class ValueHelpersTests
 {
