@@ -46,8 +46,8 @@ public class BackgroundColor : MonoBehaviour
         Vector3 pos = ReplayManager.Instance.MainReplayCamera.transform.forward * 500;
         transform.position = new Vector3(pos.x, -10, pos.z);
         Quaternion camParentRotation = ReplayManager.Instance.ReplayCameraParentTransform.rotation;
-        Vector3 rotationTest = new Vector3(-90, camParentRotation.eulerAngles.y, 0);
-        transform.rotation = Quaternion.Euler(rotationTest);
+        Vector3 eulerAngles = new Vector3(-90, camParentRotation.eulerAngles.y, 0);
+        transform.rotation = Quaternion.Euler(eulerAngles);
     }
 
     private void OnDestroy()

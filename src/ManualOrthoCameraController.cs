@@ -18,13 +18,13 @@ public class ManualOrthoCameraController : MonoBehaviour
     private float minMaxOffset = 5;
     private Vector3 lastTouchPosition;
     private float _MaxMinSizeDiff;
-    private float CurrentCooldown = 0.05f;
+    private float CurrentCooldown = COOLDOWN;
     private const float COOLDOWN = 0.05f;
     private Vector3 lastCameraVelocity;
     private bool _isTouching;
     private float lerpOrthoSize = 0.1f;
     private Vector3 _lastCameraPivotBeforeZooming = Vector3.zero;
-    private float _zoomLockPosTreshold = 50;
+    private float _zoomLockPosTreshold = ZOOM_LOCK_POS_THRESHOLD;
     private const float ZOOM_LOCK_POS_THRESHOLD = 50;
     private const float MAX_ORTHO_SIZE_BOUNDARY = 18;
     private const string DISTANCE_PARAM = "_Distance";
@@ -55,14 +55,14 @@ public class ManualOrthoCameraController : MonoBehaviour
 
     public float ZoomSpeed
     {
-        get { return _ZoomSpeed * ZoomSpeedMofifier; }
+        get { return _ZoomSpeed * ZoomSpeedModifier; }
         set
         {
             _ZoomSpeed = value;
         }
     }
 
-    private float ZoomSpeedMofifier
+    private float ZoomSpeedModifier
     {
         // Zoom becomes faster as the camera zooms out; for example, with size 20 and _MaxDistance
         // 20 the speed is doubled.
@@ -387,9 +387,9 @@ public class ManualOrthoCameraController : MonoBehaviour
     private void UpdateZoomEditor()
     {
         float scroll = Input.GetAxis("Mouse ScrollWheel");
-        var curr = 10f;
+        var scrollZoomSpeed = 10f;
 
-        LerpOrthoSize += scroll * curr;
+        LerpOrthoSize += scroll * scrollZoomSpeed;
         LerpOrthoSize = Mathf.Clamp(LerpOrthoSize, _MinOrthoSize, MaxOrthoSize);
     }
 }

@@ -284,9 +284,7 @@ public class ReplayManager : MonoBehaviour
         int nonBackgroundColoredVoxels = VoxelColorController.Instance._VoxelParameters.ColorableVoxelsCount;
         // With TOLERANCE at 1 the model counts as colored only when the saved voxel count reaches
         // the colorable count; a value below 1 would accept fewer voxels.
-        bool imageColored = Instance.voxels.Count >= nonBackgroundColoredVoxels * TOLERANCE;
-
-        Instance._imageColored = imageColored;
+        Instance._imageColored = Instance.voxels.Count >= nonBackgroundColoredVoxels * TOLERANCE;
 
         // replay from the start - without recording
         Instance.ShowReplay(false, false);
@@ -391,20 +389,20 @@ public class ReplayManager : MonoBehaviour
         Instance.helpingCamera.clearFlags = CameraClearFlags.SolidColor;
         Instance.helpingCamera.Render();
 
-        Texture2D Image = new Texture2D(currentRender.width, currentRender.height);
-        Image.filterMode = FilterMode.Point;
-        Image.Apply();
+        Texture2D screenshot = new Texture2D(currentRender.width, currentRender.height);
+        screenshot.filterMode = FilterMode.Point;
+        screenshot.Apply();
         // ReadPixels copies from RenderTexture.active, which must already be the screenshot
         // texture set above.
-        Image.ReadPixels(new Rect(0, 0, currentRender.width, currentRender.height), 0, 0);
-        Image.Apply();
+        screenshot.ReadPixels(new Rect(0, 0, currentRender.width, currentRender.height), 0, 0);
+        screenshot.Apply();
 
 
         if (string.IsNullOrEmpty(mapName))
-            SaveLoadManager.SaveScreenshot(CurrentMapName, Image);
+            SaveLoadManager.SaveScreenshot(CurrentMapName, screenshot);
         else
-            SaveLoadManager.SaveScreenshot(mapName, Image);
-        Destroy(Image);
+            SaveLoadManager.SaveScreenshot(mapName, screenshot);
+        Destroy(screenshot);
 
         VoxelColorController.ObjectMaterial.SetFloat(BLEACH_PARAM, 0.8f);
         Instance.helpingCamera.rect = new Rect(0, 0, 1, 1);
@@ -608,12 +606,12 @@ public class ReplayManager : MonoBehaviour
             // Reveals voxels in proportion to elapsed time over a one-second span, so a replay
             // lasts about one second whatever the move count. With 200 voxels and 0.25 s elapsed,
             // ceil(200 * 0.25) = 50 voxels are shown, and several can be revealed in one frame.
-            int tmp = Mathf.CeilToInt(voxels.Count * (elapsedTime / maxTime));
-            if (tmp > currentObjectNo)
+            int targetRevealedCount = Mathf.CeilToInt(voxels.Count * (elapsedTime / maxTime));
+            if (targetRevealedCount > currentObjectNo)
             {
-                for (int a = currentObjectNo; a < tmp; a++)
+                for (int a = currentObjectNo; a < targetRevealedCount; a++)
                 {
-                    // Guards the index once elapsed time passes one second and tmp exceeds the
+                    // Guards the index once elapsed time passes one second and targetRevealedCount exceeds the
                     // list size, for example 200 * 1.1 rounds up to 220.
                     if (currentObjectNo >= voxels.Count)
                     {
@@ -825,11 +823,11 @@ public class ReplayManager : MonoBehaviour
         }
     }
 
-    public void OnApplicationPause(bool focus)
+    public void OnApplicationPause(bool paused)
     {
         // Pausing mid-recording cancels the recording and returns to the menu. Any other replay
         // saves without a screenshot, which would otherwise be rendered during the replay.
-        if (focus)
+        if (paused)
         {
             if (!isReplaying || !isRecordingReplay)
             {

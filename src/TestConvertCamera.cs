@@ -38,7 +38,6 @@ public class TestConvertCamera : MonoBehaviour
         float theta = Vector3.Angle(v1, v2);
         // The angle between the opposite corners already spans the whole box. For example, corners
         // 25° apart from the camera give a 25° field of view.
-        var fov = theta;
-        camera.fieldOfView = fov;
+        camera.fieldOfView = theta;
     }
 }

@@ -54,7 +54,7 @@ public class VoxelColorController : MonoBehaviour
     public static bool CameraInMotion = false;
     public static Color ChosenColor = Color.white;
 
-    bool _ZommedInCurrentDrawing;
+    bool _zoomedInCurrentDrawing;
 
     private bool _anyVoxelsColored;
     public static event Action<string> OnSessionFirstVoxelColored;
@@ -90,7 +90,7 @@ public class VoxelColorController : MonoBehaviour
     public void Awake()
     {
         Instance = this;
-        _ZommedInCurrentDrawing = false;
+        _zoomedInCurrentDrawing = false;
 
         // The scene named by UI.SceneToLoad is loaded additively, so this scene stays loaded
         // alongside it.
@@ -247,7 +247,7 @@ public class VoxelColorController : MonoBehaviour
         Color defaultColor = new Color(1, 1, 1);
         ObjectMaterial.SetColor(SELECTED_COLOR_PARAM, defaultColor);
         ChosenColor = defaultColor;
-        Instance._ZommedInCurrentDrawing = false;
+        Instance._zoomedInCurrentDrawing = false;
         Instance.lastHitVoxel = default(Voxel?);
         LastClickedVoxel = Vector3.zero;
     }
@@ -279,10 +279,10 @@ public class VoxelColorController : MonoBehaviour
             VoxelObjectParameters.Color2gray[color]
         );
 
-        if (!Instance._ZommedInCurrentDrawing)
+        if (!Instance._zoomedInCurrentDrawing)
         {
             Instance._CameraController.IsMaxedZoomedOut();
-            Instance._ZommedInCurrentDrawing = true;
+            Instance._zoomedInCurrentDrawing = true;
         }
     }
 
@@ -493,8 +493,8 @@ public class VoxelColorController : MonoBehaviour
         // On button up, check if this was a short tap (clicking):
         if (Input.GetButtonUp("Fire1"))
         {
-            float stepTime = Time.unscaledTime - tapStart;
-            if (stepTime < 0.2f)
+            float tapDuration = Time.unscaledTime - tapStart;
+            if (tapDuration < 0.2f)
             {
                 // LastClickedVoxel is the point inside the hit voxel that ShootRay stored during
                 // the press.
@@ -522,7 +522,7 @@ public class VoxelColorController : MonoBehaviour
                                     ReportPaintingStart();
                                 }
                                 StartCoroutine(
-                                    SelveraFill(voxelPosition)
+                                    FloodFill(voxelPosition)
                                 );
                             }
                         }
@@ -574,11 +574,11 @@ public class VoxelColorController : MonoBehaviour
             if (!CameraInMotion
                 && Physics.Raycast(ray, out hit, Mathf.Infinity)
                 && !IsPainting
-                && !_ZommedInCurrentDrawing
+                && !_zoomedInCurrentDrawing
                )
             {
                 _CameraController.IsMaxedZoomedOut();
-                _ZommedInCurrentDrawing = true;
+                _zoomedInCurrentDrawing = true;
             }
         }
     }
@@ -613,8 +613,8 @@ public class VoxelColorController : MonoBehaviour
 
             // Steps half a voxel inward along the surface normal, so the point falls inside the
             // hit voxel and not in the empty cell next to it.
-            Vector3 direction = hit.point - (hit.normal / 2.0f);
-            Voxel? voxel = _ObjectVolume.GetVoxelAtWorldPosition(direction);
+            Vector3 pointInVoxel = hit.point - (hit.normal / 2.0f);
+            Voxel? voxel = _ObjectVolume.GetVoxelAtWorldPosition(pointInVoxel);
             lastRaycastHit = hit;
             lastHitVoxel = voxel;
 
@@ -637,7 +637,7 @@ public class VoxelColorController : MonoBehaviour
                         }
                     }
 
-                    Vector3 voxelPositionVec = _ObjectVolume.GetVoxelPosition(direction);
+                    Vector3 voxelPositionVec = _ObjectVolume.GetVoxelPosition(pointInVoxel);
                     Vector3Int voxelPosition = new Vector3Int(
                         Mathf.RoundToInt(voxelPositionVec.x),
                         Mathf.RoundToInt(voxelPositionVec.y),
@@ -653,7 +653,7 @@ public class VoxelColorController : MonoBehaviour
                         newVoxelColor
                     );
 
-                    voxelPositionVec = _ObjectVolume.GetVoxelPosition(direction);
+                    voxelPositionVec = _ObjectVolume.GetVoxelPosition(pointInVoxel);
 
                     ColorCountUp(newVoxelColor);
 
@@ -682,7 +682,7 @@ public class VoxelColorController : MonoBehaviour
             }
 
             // Update the lastclicked voxel:
-            LastClickedVoxel = direction;
+            LastClickedVoxel = pointInVoxel;
         }
     }
 
@@ -690,14 +690,12 @@ public class VoxelColorController : MonoBehaviour
     /// Breadth-first fill through the 26 neighbours of each voxel, limited to visible voxels whose
     /// colour would become the same as the start voxel's. Work is spread across frames.
     /// </summary>
-    private System.Collections.IEnumerator SelveraFill(Vector3Int startVoxelPos)
+    private System.Collections.IEnumerator FloodFill(Vector3Int startVoxelPos)
     {
         isFilling = true;
 
-        Vector3Int currentVoxel = startVoxelPos;
-
         Voxel? voxel = _ObjectVolume.Frames[0].GetVoxelAtArrayPosition(startVoxelPos.x, startVoxelPos.y, startVoxelPos.z);
-        Voxel v = GetVoxelColor(voxel, true);
+        Voxel startTrueColor = GetVoxelColor(voxel, true);
 
         // find out how many voxels to color
         bool[,,] allForColor = new bool[_ObjectVolume.XSize, _ObjectVolume.YSize, _ObjectVolume.ZSize];
@@ -708,11 +706,11 @@ public class VoxelColorController : MonoBehaviour
         {
             Vector3Int visibleVoxel = visibleVoxels[i];
 
-            Voxel? voxel2 = _ObjectVolume.Frames[0].GetVoxelAtArrayPosition(visibleVoxel.x, visibleVoxel.y, visibleVoxel.z);
-            Voxel voxel3 = GetVoxelColor(voxel2, true);
+            Voxel? candidate = _ObjectVolume.Frames[0].GetVoxelAtArrayPosition(visibleVoxel.x, visibleVoxel.y, visibleVoxel.z);
+            Voxel candidateTrueColor = GetVoxelColor(candidate, true);
 
             // Marks every voxel that may be filled. The queue walk below stays within these marks.
-            if (v.Color.Equals(voxel3.Color))
+            if (startTrueColor.Color.Equals(candidateTrueColor.Color))
             {
                 numVoxelsToColor++;
                 allForColor[visibleVoxel.x, visibleVoxel.y, visibleVoxel.z] = true;
@@ -726,8 +724,8 @@ public class VoxelColorController : MonoBehaviour
         // perform the flood fill
         bool[,,] alreadyColored = new bool[_ObjectVolume.XSize, _ObjectVolume.YSize, _ObjectVolume.ZSize];
         System.Collections.Generic.Queue<Vector3Int> queue = new System.Collections.Generic.Queue<Vector3Int>();
-        queue.Enqueue(currentVoxel);
-        int i2 = 0;
+        queue.Enqueue(startVoxelPos);
+        int coloredThisFrame = 0;
         int coloredVoxels = 0;
         while (queue.Count > 0)
         {
@@ -762,7 +760,7 @@ public class VoxelColorController : MonoBehaviour
                         newVoxelPos.x,
                         newVoxelPos.y,
                         newVoxelPos.z,
-                        v.Color
+                        startTrueColor.Color
                     );
 
                     // Progress counts only voxels that ReplayManager accepts as new moves, so
@@ -771,19 +769,19 @@ public class VoxelColorController : MonoBehaviour
 
                     if (added)
                     {
-                        ColorCountUp(v.Color);
+                        ColorCountUp(startTrueColor.Color);
                         coloredVoxels++;
                     }
                 }
 
-                // i2 starts at 0 and the check runs before the increment, so the first frame
+                // coloredThisFrame starts at 0 and the check runs before the increment, so the first frame
                 // colours one voxel more than the limit.
-                if (i2 == maxColoredAtOnce)
+                if (coloredThisFrame == maxColoredAtOnce)
                 {
                     yield return null;
-                    i2 = 0;
+                    coloredThisFrame = 0;
                 }
-                i2++;
+                coloredThisFrame++;
 
                 // new queue stuff - with diag checks
                 for (int xMove = -1; xMove < 2; xMove++)
@@ -871,9 +869,7 @@ public class VoxelColorController : MonoBehaviour
     /// </summary>
     public void ColorCountUp(Color color)
     {
-        int index = -1;
-
-        index = 0;
+        int index = 0;
         for (; index < _VoxelParameters.ColorCount.Count; index++)
         {
             if (_VoxelParameters.AvailableColors[index] == color)

@@ -24,7 +24,7 @@ namespace PicaVoxel
                 return;
             }
             State = (VoxelState)bytes[0];
-            Value = (byte)bytes[1];
+            Value = bytes[1];
             Color = new Color32(bytes[2], bytes[3], bytes[4], bytes[5]);
         }
 
