@@ -1,5 +1,4 @@
 using Galnovia.Helpers;
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -8,8 +7,6 @@ using UnityEngine;
 /// </summary>
 public class BackButtonLogic : MonoBehaviour
 {
-    static Action fg;
-
     void Update()
     {
         if (Input.GetKeyDown(KeyCode.Escape))

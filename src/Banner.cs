@@ -55,10 +55,10 @@ public class Banner : MonoBehaviour
                 _RightSpriteShadow.sprite = _RightSprite.sprite;
             }
 
-            Vector3 transform = _RightSprite.transform.localPosition;
+            Vector3 spritePosition = _RightSprite.transform.localPosition;
             // The shadow is offset 11 units right and 11 units down and copies the sprite's
             // rotation and scale.
-            _RightSpriteShadow.transform.localPosition = new Vector3(transform.x + 11, transform.y - 11, transform.z);
+            _RightSpriteShadow.transform.localPosition = new Vector3(spritePosition.x + 11, spritePosition.y - 11, spritePosition.z);
             _RightSpriteShadow.transform.localRotation = _RightSprite.transform.localRotation;
             _RightSpriteShadow.transform.localScale = _RightSprite.transform.localScale;
         }

@@ -51,22 +51,22 @@ public class CategoryScriptable : ScriptableObject
         System.Random rng = new System.Random();
 
         _VoxelImagesList = _VoxelImagesList.OrderBy(x => rng.Next()).ToList();
-        var onlyBuyable = _VoxelImagesList.FindAll(x => !x.IsBuyable).OrderBy(x => rng.Next()).ToList();
+        var freeModels = _VoxelImagesList.FindAll(x => !x.IsBuyable).OrderBy(x => rng.Next()).ToList();
 
-        if (onlyBuyable.Count <= 0)
+        if (freeModels.Count <= 0)
             return;
 
-        // Index 4 covers five entries; with 3 free entries ii becomes 2 and all three move.
-        var ii = 4;
-        if (onlyBuyable.Count <= 4)
-            ii = onlyBuyable.Count - 1;
+        // Index 4 covers five entries; with 3 free entries lastIndex becomes 2 and all three move.
+        var lastIndex = 4;
+        if (freeModels.Count <= 4)
+            lastIndex = freeModels.Count - 1;
 
-        // Inserting at 0 from the highest index down leaves onlyBuyable[0] first, onlyBuyable[1]
+        // Inserting at 0 from the highest index down leaves freeModels[0] first, freeModels[1]
         // second, and so on.
-        for (int i = ii; i >= 0; i--)
+        for (int i = lastIndex; i >= 0; i--)
         {
-            _VoxelImagesList.Remove(onlyBuyable[i]);
-            _VoxelImagesList.Insert(0, onlyBuyable[i]);
+            _VoxelImagesList.Remove(freeModels[i]);
+            _VoxelImagesList.Insert(0, freeModels[i]);
         }
     }
     /// <summary>

@@ -5,8 +5,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// One shared message panel: a title, a message, an OK button and, when a cancel action is given,
-/// a cancel button. Either button hides the panel before its action runs. A panel shown with the
-/// flag set is the exit prompt: the screen counts as UI.ScreenType.ExitPopup while it is shown.
+/// a cancel button. Either button hides the panel before its action runs. A panel shown with
+/// isExitPrompt set is the exit prompt: the screen counts as UI.ScreenType.ExitPopup while it is
+/// shown.
 /// </summary>
 public class CustomPanelsController : MonoSingleton<CustomPanelsController>
 {
@@ -34,7 +35,7 @@ public class CustomPanelsController : MonoSingleton<CustomPanelsController>
         _Panel.SetActive(false);
     }
 
-    public void Evt_ShowCustomPanel(PopupType type, string title, string message, Action onOk, Action onCancel = null, bool flag = false)
+    public void Evt_ShowCustomPanel(PopupType type, string title, string message, Action onOk, Action onCancel = null, bool isExitPrompt = false)
     {
         // A panel still shown is replaced, and the screen it set is given back first.
         HidePopupPanel();
@@ -51,7 +52,7 @@ public class CustomPanelsController : MonoSingleton<CustomPanelsController>
             _Header.color = _TypeColors[(int)type];
         }
 
-        if (flag)
+        if (isExitPrompt)
         {
             UI.Instance.SetCurrentScreen(UI.ScreenType.ExitPopup);
             _screenChanged = true;

@@ -116,14 +116,14 @@ public class PopupsController : MonoBehaviour
     /// <summary>
     /// Pushing here lets CloseLastPopup close popups in reverse opening order.
     /// </summary>
-    public void RegisterPopup(VoxlySpecialPopup obj)
+    public void RegisterPopup(VoxlySpecialPopup popup)
     {
-        _activePopup = obj;
-        _popupsStack.Push(obj);
+        _activePopup = popup;
+        _popupsStack.Push(popup);
         UI.Instance.CurrentOpenedScreen = UI.ScreenType.Popup;
     }
 
-    public void UnregisterPopup(VoxlySpecialPopup obj)
+    public void UnregisterPopup(VoxlySpecialPopup popup)
     {
         SetNextActivePopup();
         UI.Instance.RestorePreviousScreen();

@@ -199,10 +199,10 @@ public class VoxelPaintingImage : MonoBehaviour
     }
 
     /// <summary>
-    /// isEmpty is not used. This needs a prior non-placeholder setup, since _material is created
+    /// hasScreenshot is not used. This needs a prior non-placeholder setup, since _material is created
     /// there.
     /// </summary>
-    public void SetImage(Texture texture, bool isEmpty = false)
+    public void SetImage(Texture texture, bool hasScreenshot = false)
     {
         _Image.texture = texture;
         _material.SetInt("_ShowInGray", 0);
