@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using System.Text;
 using Firebase.RemoteConfig;
 using UnityEngine;
@@ -173,8 +172,7 @@ public class FirebaseRemoteConfig : MonoBehaviour {
 
     public static ConfigValue GetConfigValue(string key)
     {
-        ConfigValue value = Firebase.RemoteConfig.FirebaseRemoteConfig.GetValue(key);
-        return value;
+        return Firebase.RemoteConfig.FirebaseRemoteConfig.GetValue(key);
     }
 
     public void DebugConfigValue()
@@ -187,7 +185,7 @@ public class FirebaseRemoteConfig : MonoBehaviour {
         // The continuation runs after the task ends, even when it faults or is cancelled, so
         // loading is reported either way. It may run off the main thread, so FinishFetch is
         // queued to the main thread.
-        Task fetchTask = Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(
+        Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(
             (ante) => {
                 Loom.QueueOnMainThread(FinishFetch);
             });

@@ -649,8 +649,7 @@ public class GameAnalytics : MonoBehaviour
     /// </summary>
     public void OnAdStarted()
     {
-        var params_ = new Dictionary<string, string>();
-        LogToAppsFlyer("af_ad_display", params_);
+        LogToAppsFlyer("af_ad_display", new Dictionary<string, string>());
     }
     
     private void OnInterstitialRequest()

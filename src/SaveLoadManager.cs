@@ -10,7 +10,7 @@ using Random = UnityEngine.Random;
 /// <summary>
 /// Used as a second class. It's instantiated as a component or be accessed via static field on every scene where you got the UI
 /// Its main purpose is to load and store history in save file based on fileName
-/// It's as simple as calling LoadHistoryFromFile(fileName) or SaveHistoryToFile(fileName, list of positions). It easly handles Vectors3D or ColoreadPixels
+/// It's as simple as calling LoadHistoryFromFile(fileName) or SaveHistoryToFile(fileName, list of positions). It easly handles Vector3 or ColoredPixels
 /// </summary>
 public class SaveLoadManager : MonoBehaviour
 {
@@ -186,9 +186,9 @@ public class SaveLoadManager : MonoBehaviour
         return mapNames;
     }
 
-    private static void SaveMapStatus(ref List<string> mapsList, string mapName)
+    private static void SaveMapStatus(ref List<string> mapsList, string mapType)
     {
-        string path = Application.persistentDataPath + HISTORY_PATH + mapName;
+        string path = Application.persistentDataPath + HISTORY_PATH + mapType;
 
         string result = string.Join("\n", mapsList.ToArray());
 
@@ -257,7 +257,7 @@ public class SaveLoadManager : MonoBehaviour
 
     private static List<string> ConvertInputData<T>(T data)
     {
-        List<string> linesOfCode = new List<string>();
+        List<string> lines = new List<string>();
 
         if ((object)data is List<Vector3>)
         {
@@ -266,7 +266,7 @@ public class SaveLoadManager : MonoBehaviour
             {
                 // InvariantCulture keeps '.' as the decimal separator. A culture using ',' would
                 // collide with the field separator.
-                linesOfCode.Add(string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", items[i].x, items[i].y, items[i].z));
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", items[i].x, items[i].y, items[i].z));
             }
         }
         else if ((object)data is List<ColoredPixels>)
@@ -276,11 +276,11 @@ public class SaveLoadManager : MonoBehaviour
             {
                 // One line per pixel: "x,y,#RRGGBBAA,True". bool.Parse reads "True" and "False"
                 // back.
-                linesOfCode.Add($"{items[i].position.x},{items[i].position.y},#{ColorUtility.ToHtmlStringRGBA(items[i].color)},{items[i].isGoodColor}");
+                lines.Add($"{items[i].position.x},{items[i].position.y},#{ColorUtility.ToHtmlStringRGBA(items[i].color)},{items[i].isGoodColor}");
             }
 
         }
-        return linesOfCode;
+        return lines;
     }
 
     public static List<T> LoadHistoryFromFile<T>(string fileName)
@@ -348,7 +348,7 @@ public class SaveLoadManager : MonoBehaviour
 
             int x = int.Parse(encodedCoords[0]);
             int y = int.Parse(encodedCoords[1]);
-            bool parseSuccess = ColorUtility.TryParseHtmlString(encodedCoords[2], out Color color);
+            ColorUtility.TryParseHtmlString(encodedCoords[2], out Color color);
             bool isGoodColor = bool.Parse(encodedCoords[3]);
 
 
@@ -393,7 +393,6 @@ public class SaveLoadManager : MonoBehaviour
 
         PrepareSavesDirectory();
         string path = Application.persistentDataPath + SCREENSHOT_PATH + fileName + EXTENSION;
-        Texture2D texture2D = null;
 
         // A missing file reports null at once instead of queuing a load.
         if (!File.Exists(path))
