@@ -611,8 +611,8 @@ public class ReplayManager : MonoBehaviour
             {
                 for (int a = currentObjectNo; a < targetRevealedCount; a++)
                 {
-                    // Guards the index once elapsed time passes one second and targetRevealedCount exceeds the
-                    // list size, for example 200 * 1.1 rounds up to 220.
+                    // Guards the index once elapsed time passes one second and targetRevealedCount
+                    // exceeds the list size, for example 200 * 1.1 rounds up to 220.
                     if (currentObjectNo >= voxels.Count)
                     {
                         break;
